@@ -3,7 +3,6 @@ using PellaRaInterface;
 using PellaRa.LineGene.Commons.Log;
 using PellaRa.LineGene.Models;
 using System.Runtime.InteropServices;
-using PellaRa.LineGene.Models.Common;
 
 namespace PellaRa.LineGene.Algorithms.Commons
 {

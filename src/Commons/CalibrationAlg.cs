@@ -150,7 +150,7 @@ namespace PellaRa.LineGene.Algorithms.Commons
             }
             bool isClone = false;
             #region  对原始荧光数据进行预处理
-            if (dataType == CalibrationDataType.All || dataType == CalibrationDataType.Cq)
+            if (dataType == CalibrationDataType.All || dataType == CalibrationDataType.Quan)
             {
                 // For All, the cycle count follows the length of the stored Ct curves, if any
                 // exist, rather than the number of cloned cycles.
@@ -252,7 +252,7 @@ namespace PellaRa.LineGene.Algorithms.Commons
             List<RawFlrData> flrsClone = new List<RawFlrData>();
 
             // 用Cq分析数据对CqData已分析阶段的数据进行校正
-            if (dataType == CalibrationDataType.Cq && exper.HasQuanResult())
+            if (dataType == CalibrationDataType.Quan && exper.HasQuanResult())
             {
                 int[] usedStageIndices = exper.Analysis.Setting.CtSetting.UsedStages;
 

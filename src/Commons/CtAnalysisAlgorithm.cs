@@ -1,7 +1,8 @@
 using System;
 using System.Linq;
 using PellaRa.LineGene.Models;
-using Alg01;
+using static PellaRa.LineGene.Algorithms.Commons.Alg01;
+using PellaRa.LineGene.Algorithms.Core;
 using PellaRaInterface;
 
 namespace PellaRa.LineGene.Algorithms.Commons

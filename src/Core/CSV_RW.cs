@@ -15,6 +15,14 @@ namespace PellaRa.LineGene.Algorithms.Core
     public class CSV_RW
     {
         /// <summary>
+        /// Makes the GB2312 code page that the files are written in available.
+        /// </summary>
+        static CSV_RW()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
+        /// <summary>
         /// Every cell must convert to double; a non-numeric cell throws a FormatException. An empty
         /// table gives a 0 by 0 array.
         /// </summary>

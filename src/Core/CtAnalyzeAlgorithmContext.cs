@@ -1,4 +1,4 @@
-using PellaRa.LineGene.Algorithms.Interface;
+using PellaRa.LineGene.Algorithms.Commons;
 using PellaRa.LineGene.Commons.Log;
 using PellaRa.LineGene.Models;
 using System.Collections.Generic;

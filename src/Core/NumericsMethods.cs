@@ -2,7 +2,6 @@ using System.Linq;
 using PellaRaInterface;
 using PellaRa.LineGene.Algorithms.Core;
 using PellaRa.LineGene.Algorithms.Commons;
-using PellaRa.LineGene.Algorithms.Interface;
 namespace PellaRa.LineGene.Algorithms.Core
 {
     /// <summary>

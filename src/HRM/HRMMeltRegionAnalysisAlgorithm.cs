@@ -66,7 +66,7 @@ namespace PellaRa.LineGene.Algorithms.HRM
             List<RawFlrData> meltRawData;
 
             //Find the most recent fluorescent data from temperature data
-            RunStage meltStage = exper.Run_Program.Stages.Where(stage => stage.StageType == RunStageType.MELT).FirstOrDefault();
+            RunStage meltStage = exper.Run_Program.Stages.Where(stage => stage.StageType == RunStageType.Melting).FirstOrDefault();
             if (meltStage != null)
             {
                 meltStageIndex = exper.Run_Program.Stages.IndexOf(meltStage);

@@ -7,20 +7,6 @@ using PellaRa.LineGene.Models;
 namespace PellaRa.LineGene.Algorithms.Relative
 {
     /// <summary>
-    /// 相对定量分析的目标接口
-    /// </summary>
-    public interface IRelativeAnalysisTarget
-    {
-        IEnumerable<RelativeAnaysisSample> AnaysisSamples { get; }
-
-        RqAnalysisSetting RqSetting { get; }
-
-        Assay GoiAssay { get; }
-
-        RqResult RqResult { get; }
-    }
-
-    /// <summary>
     /// 相对定量分析目标
     /// </summary>
     public class RelativeAnalysisTarget : IRelativeAnalysisTarget

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PellaRa.LineGene.Commons.Log;
-using PellaRa.LineGene.Commons.Utils;
 using PellaRa.LineGene.Models;
 
 namespace PellaRa.LineGene.Algorithms.Relative

@@ -43,7 +43,7 @@ namespace PellaRa.LineGene.Algorithms.Snp
                 }
             }
             int cycle_count = 0;
-            foreach (var stag in exper.RunInfo.Program.Stages)
+            foreach (var stag in exper.Run_Program.Stages)
             {
                 if (stag.CycleCount > cycle_count && stag.StageType == RunStageType.Normal)
                 {

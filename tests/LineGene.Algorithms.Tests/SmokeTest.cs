@@ -1,0 +1,14 @@
+using PellaRa.LineGene.Algorithms;
+using Xunit;
+
+namespace LineGene.Algorithms.Tests
+{
+    public class SmokeTest
+    {
+        [Fact]
+        public void VersionIsReported()
+        {
+            Assert.False(string.IsNullOrEmpty(AlgorithmManager.GetAlgVersion()));
+        }
+    }
+}
