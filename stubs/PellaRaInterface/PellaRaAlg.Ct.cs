@@ -1,29 +1,320 @@
 // Stand-in for the instrument maker's native numeric library (PellaRaInterface): Ct members; see
 // README.md.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using MathNet.Numerics.LinearAlgebra;
+using MathNet.Numerics.Optimization;
 
 namespace PellaRaInterface
 {
     public static partial class PellaRaAlg
     {
+        /// <summary>
+        /// The automatic Linreg threshold is this many baseline noise SDs; a curve must also rise this
+        /// far above its baseline to count as amplified.
+        /// </summary>
+        private const double NoiseFold = 10;
+
+        /// <summary>
+        /// A take-off is a run of three rising readings each more than this many noise SDs above the
+        /// baseline line.
+        /// </summary>
+        private const double TakeOffFold = 5;
+
+        /// <summary>
+        /// Per well: Linreg keeps a manual baseline (Startpoint..Endpoint inside the curve) or finds
+        /// one (FindBaseline) and writes it back; Sigmod fits the six-coefficient curve by
+        /// Levenberg-Marquardt least squares and keeps its amplification part (a = c = 0) and Cy0.
+        /// Returns NoiseFold times the pooled baseline noise (Linreg), or the mean height of the
+        /// amplified wells' fitted curves at their maximum second derivative (Sigmod; the noise rule
+        /// when no well amplified).
+        /// </summary>
         public static double CalcThresholdAlg(ref FittingResult[] fitResults, double[] data, int wellCount, int cycleCount)
         {
-            throw new NotImplementedException();
+            double noiseSum = 0;
+            var heights = new List<double>();
+            for (int i = 0; i < wellCount; i++)
+            {
+                double[] y = WellCurve(data, i, cycleCount);
+                int start = fitResults[i].Startpoint, end = fitResults[i].Endpoint;
+                bool manual = fitResults[i].Method == (short)FitMethod.Linreg && start >= 1 && end > start && end <= cycleCount;
+                bool amplified = false;
+                if (!manual)
+                {
+                    amplified = FindBaseline(y, out start, out end);
+                }
+                double intercept, slope;
+                double noise = FitLine(y, start, end, out intercept, out slope);
+                noiseSum += noise * noise;
+                fitResults[i].Startpoint = (short)start;
+                fitResults[i].Endpoint = (short)end;
+                if (fitResults[i].Method == (short)FitMethod.Sigmod)
+                {
+                    fitResults[i].SigmoidCoeff = amplified ? FitSigmoid(y, intercept, slope) : null;
+                    if (fitResults[i].SigmoidCoeff == null)
+                    {
+                        // No amplification: a curve of zero height, which never reaches a threshold.
+                        fitResults[i].SigmoidCoeff = new double[] { cycleCount, -1, 0, 0, 0, 1 };
+                        fitResults[i].Cy0 = double.NaN;
+                        continue;
+                    }
+                    double height, cy0;
+                    CurvePoints(fitResults[i].SigmoidCoeff, cycleCount, out height, out cy0);
+                    fitResults[i].Cy0 = cy0;
+                    heights.Add(height);
+                }
+            }
+            if (heights.Count > 0)
+            {
+                return heights.Average();
+            }
+            return wellCount == 0 ? double.NaN : NoiseFold * Math.Sqrt(noiseSum / wellCount);
         }
 
+        /// <summary>
+        /// Per well, the cycle where the amplification part of its fitted curve reaches the threshold,
+        /// solved in closed form; NaN when the curve's height stays at or below the threshold.
+        /// </summary>
         public static double[] SigmoidBatchCalculateCt(FittingResult[] fitResults, double threshold)
         {
-            throw new NotImplementedException();
+            var cts = new double[fitResults.Length];
+            for (int i = 0; i < fitResults.Length; i++)
+            {
+                double[] p = fitResults[i].SigmoidCoeff;
+                cts[i] = double.NaN;
+                if (p == null)
+                {
+                    continue;
+                }
+                double height = p[3] - p[2], level = threshold - p[2];
+                if (level > 0 && height > level && p[1] != 0)
+                {
+                    // height / (1 + e^(k(x - xm)))^v = level
+                    cts[i] = p[0] + Math.Log(Math.Pow(height / level, 1 / p[5]) - 1) / p[1];
+                }
+            }
+            return cts;
         }
 
+        /// <summary>
+        /// The six-coefficient curve (xm, k, a, b, c, v) at each x:
+        /// (b - a) / (1 + e^(k(x - xm)))^v + a + c·x.
+        /// </summary>
         public static double[] SigmoidF(double[] coeff, double[] x)
         {
-            throw new NotImplementedException();
+            return x.Select(t => Sigmoid(coeff, t)).ToArray();
         }
 
+        /// <summary>
+        /// Subtracts from each well the least-squares line through its baseline cycles
+        /// (Startpoint..Endpoint; found as in CalcThresholdAlg when not set), fluData[cycle, well];
+        /// Ct is the first upward crossing of the threshold from the baseline start on, linearly
+        /// interpolated between cycles, NaN when there is none.
+        /// </summary>
         public static double[] LinearBatchCalculateCt(ref FittingResult[] fitResults, double threshold, double[] data, int wellCount, int cycleCount, out double[,] fluData)
         {
-            throw new NotImplementedException();
+            fluData = new double[cycleCount, wellCount];
+            var cts = new double[wellCount];
+            for (int i = 0; i < wellCount; i++)
+            {
+                double[] y = WellCurve(data, i, cycleCount);
+                int start = fitResults[i].Startpoint, end = fitResults[i].Endpoint;
+                if (!(start >= 1 && end > start && end <= cycleCount))
+                {
+                    FindBaseline(y, out start, out end);
+                    fitResults[i].Startpoint = (short)start;
+                    fitResults[i].Endpoint = (short)end;
+                }
+                double intercept, slope;
+                FitLine(y, start, end, out intercept, out slope);
+                var f = new double[cycleCount];
+                for (int j = 0; j < cycleCount; j++)
+                {
+                    f[j] = y[j] - (intercept + slope * (j + 1));
+                    fluData[j, i] = f[j];
+                }
+                cts[i] = double.NaN;
+                for (int j = Math.Max(1, start - 1); j < cycleCount; j++)
+                {
+                    if (f[j - 1] < threshold && f[j] >= threshold)
+                    {
+                        // Index j is cycle j + 1.
+                        cts[i] = j + (threshold - f[j - 1]) / (f[j] - f[j - 1]);
+                        break;
+                    }
+                }
+            }
+            return cts;
+        }
+
+        private static double[] WellCurve(double[] data, int well, int cycleCount)
+        {
+            var y = new double[cycleCount];
+            Array.Copy(data, well * cycleCount, y, 0, cycleCount);
+            return y;
+        }
+
+        /// <summary>
+        /// Least-squares line through cycles start..end (1-based, x = cycle number); returns the SD of
+        /// its residuals, never below 0.05% of the baseline level (the resolution of the readings), so
+        /// noise-free data gets a usable noise.
+        /// </summary>
+        private static double FitLine(double[] y, int start, int end, out double intercept, out double slope)
+        {
+            int count = end - start + 1;
+            double mx = 0, my = 0, sxx = 0, sxy = 0;
+            for (int c = start; c <= end; c++)
+            {
+                mx += c;
+                my += y[c - 1];
+            }
+            mx /= count;
+            my /= count;
+            for (int c = start; c <= end; c++)
+            {
+                sxx += (c - mx) * (c - mx);
+                sxy += (c - mx) * (y[c - 1] - my);
+            }
+            slope = sxx == 0 ? 0 : sxy / sxx;
+            intercept = my - slope * mx;
+            double ss = 0;
+            for (int c = start; c <= end; c++)
+            {
+                double r = y[c - 1] - (intercept + slope * c);
+                ss += r * r;
+            }
+            double sd = count > 2 ? Math.Sqrt(ss / (count - 2)) : 0;
+            return Math.Max(sd, 5e-4 * Math.Abs(my));
+        }
+
+        /// <summary>
+        /// Automatic baseline: from cycle 3 (cycle 1 for short runs), the line through a growing
+        /// window of cycles is extended until the next three readings rise, each more than
+        /// TakeOffFold noise SDs above it (the take-off); the baseline then ends two cycles before
+        /// the window's end. Returns whether the well amplified: a take-off was found and the last
+        /// reading is NoiseFold noise SDs above the baseline; otherwise the baseline is the whole
+        /// curve from its start.
+        /// </summary>
+        private static bool FindBaseline(double[] y, out int start, out int end)
+        {
+            int n = y.Length;
+            start = n >= 10 ? 3 : 1;
+            end = n;
+            const int minLength = 5;
+            for (int last = start + minLength - 1; last + 3 <= n; last++)
+            {
+                double intercept, slope;
+                double noise = FitLine(y, start, last, out intercept, out slope);
+                double prev = double.NegativeInfinity;
+                bool takeOff = true;
+                for (int c = last + 1; c <= last + 3; c++)
+                {
+                    double r = y[c - 1] - (intercept + slope * c);
+                    if (r <= TakeOffFold * noise || r <= prev)
+                    {
+                        takeOff = false;
+                        break;
+                    }
+                    prev = r;
+                }
+                if (takeOff)
+                {
+                    int baselineEnd = Math.Max(start + 2, last - 2);
+                    noise = FitLine(y, start, baselineEnd, out intercept, out slope);
+                    if (y[n - 1] - (intercept + slope * n) >= NoiseFold * noise)
+                    {
+                        end = baselineEnd;
+                        return true;
+                    }
+                    return false;
+                }
+            }
+            return false;
+        }
+
+        private static double Sigmoid(double[] p, double x)
+        {
+            return (p[3] - p[2]) / Math.Pow(1 + Math.Exp(p[1] * (x - p[0])), p[5]) + p[2] + p[4] * x;
+        }
+
+        /// <summary>
+        /// Fits (xm, k, a, b, c, v) to the curve at cycles 1..n by Levenberg-Marquardt, started from the
+        /// baseline line and the half-height and quarter-height crossings of the rise above it;
+        /// returns the amplification part (xm, k, 0, b - a, 0, v), or null when the fit gives no rise.
+        /// </summary>
+        private static double[] FitSigmoid(double[] y, double intercept, double slope)
+        {
+            int n = y.Length;
+            var rise = y.Select((v, j) => v - (intercept + slope * (j + 1))).ToArray();
+            double height = rise.Max();
+            double x25 = Crossing(rise, height / 4), x50 = Crossing(rise, height / 2), x75 = Crossing(rise, height * 3 / 4);
+            double k = x75 > x25 ? -2 * Math.Log(3) / (x75 - x25) : -1;
+            var guess = Vector<double>.Build.DenseOfArray(new[] { x50, k, intercept, intercept + height, slope, 1 });
+            double span = Math.Max(y.Max() - y.Min(), 1);
+            var lower = Vector<double>.Build.DenseOfArray(new[] { 1.0 - n, -20, y.Min() - span, y.Min() - span, -span, 0.05 });
+            var upper = Vector<double>.Build.DenseOfArray(new[] { 2.0 * n, -0.01, y.Max() + span, y.Max() + 10 * span, span, 20 });
+            guess = guess.PointwiseMaximum(lower + 1e-6).PointwiseMinimum(upper - 1e-6);
+
+            var x = Vector<double>.Build.DenseOfEnumerable(Enumerable.Range(1, n).Select(c => (double)c));
+            var model = ObjectiveFunction.NonlinearModel(
+                (Vector<double> p, double t) => Sigmoid(p.ToArray(), t), x, Vector<double>.Build.DenseOfArray(y), null, 2);
+            double[] fit;
+            try
+            {
+                fit = new LevenbergMarquardtMinimizer(maximumIterations: 500).FindMinimum(model, guess, lower, upper).MinimizingPoint.ToArray();
+            }
+            catch (Exception)
+            {
+                fit = guess.ToArray();
+            }
+            if (fit.Any(double.IsNaN) || fit[3] - fit[2] <= 0)
+            {
+                return null;
+            }
+            return new[] { fit[0], fit[1], 0, fit[3] - fit[2], 0, fit[5] };
+        }
+
+        /// <summary>
+        /// Fractional cycle (1-based) where the series first reaches the level.
+        /// </summary>
+        private static double Crossing(double[] r, double level)
+        {
+            for (int j = 1; j < r.Length; j++)
+            {
+                if (r[j - 1] < level && r[j] >= level)
+                {
+                    return j + (level - r[j - 1]) / (r[j] - r[j - 1]);
+                }
+            }
+            return r.Length / 2.0;
+        }
+
+        /// <summary>
+        /// On a 0.01-cycle grid over cycles 1..n: the curve's height at its maximum second derivative,
+        /// and Cy0, where the tangent at its inflection (maximum slope) meets zero.
+        /// </summary>
+        private static void CurvePoints(double[] p, int n, out double height, out double cy0)
+        {
+            const double step = 0.01;
+            double best2 = double.NegativeInfinity, best1 = double.NegativeInfinity;
+            height = 0;
+            cy0 = double.NaN;
+            for (double x = 1; x <= n; x += step)
+            {
+                double y0 = Sigmoid(p, x - step), y1 = Sigmoid(p, x), y2 = Sigmoid(p, x + step);
+                double d1 = (y2 - y0) / (2 * step), d2 = (y2 - 2 * y1 + y0) / (step * step);
+                if (d2 > best2)
+                {
+                    best2 = d2;
+                    height = y1;
+                }
+                if (d1 > best1)
+                {
+                    best1 = d1;
+                    cy0 = d1 > 0 ? x - y1 / d1 : double.NaN;
+                }
+            }
         }
     }
 }
