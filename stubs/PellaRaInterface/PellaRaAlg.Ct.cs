@@ -202,10 +202,14 @@ namespace PellaRaInterface
             start = n >= 10 ? 3 : 1;
             end = n;
             const int minLength = 5;
+            // A short window can understate the noise, so it is never taken below the robust spread
+            // (1.4826 times the median absolute deviation) of the curve's second differences.
+            var d2 = Enumerable.Range(1, Math.Max(0, n - 2)).Select(j => y[j + 1] - 2 * y[j] + y[j - 1]).ToArray();
+            double spread = d2.Length == 0 ? 0 : 1.4826 * Median(d2.Select(d => Math.Abs(d - Median(d2))));
             for (int last = start + minLength - 1; last + 3 <= n; last++)
             {
                 double intercept, slope;
-                double noise = FitLine(y, start, last, out intercept, out slope);
+                double noise = Math.Max(spread, FitLine(y, start, last, out intercept, out slope));
                 double prev = double.NegativeInfinity;
                 bool takeOff = true;
                 for (int c = last + 1; c <= last + 3; c++)
@@ -221,7 +225,7 @@ namespace PellaRaInterface
                 if (takeOff)
                 {
                     int baselineEnd = Math.Max(start + 2, last - 2);
-                    noise = FitLine(y, start, baselineEnd, out intercept, out slope);
+                    noise = Math.Max(spread, FitLine(y, start, baselineEnd, out intercept, out slope));
                     if (y[n - 1] - (intercept + slope * n) >= NoiseFold * noise)
                     {
                         end = baselineEnd;
@@ -231,6 +235,13 @@ namespace PellaRaInterface
                 }
             }
             return false;
+        }
+
+        private static double Median(IEnumerable<double> values)
+        {
+            var sorted = values.OrderBy(v => v).ToArray();
+            int m = sorted.Length / 2;
+            return sorted.Length % 2 == 1 ? sorted[m] : (sorted[m - 1] + sorted[m]) / 2;
         }
 
         private static double Sigmoid(double[] p, double x)
