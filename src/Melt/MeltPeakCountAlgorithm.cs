@@ -39,9 +39,9 @@ namespace PellaRa.LineGene.Algorithms.Melt
 			{
 				foreach (MeltWcResult wcResult in assayResult.WcResults)
 				{
-					// Counts all peaks; the threshold does not filter them. A null Peaks array
+					// Counts the peaks at or above the assay's threshold. A null Peaks array
 					// throws here.
-					wcResult.ValidPeakCount = (byte)wcResult.Peaks.Count(x => true);
+					wcResult.ValidPeakCount = (byte)wcResult.Peaks.Count(x => x.Derivative >= assayResult.PeakThreshold);
 				}
 			}
 		}

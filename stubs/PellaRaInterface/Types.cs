@@ -66,8 +66,12 @@ namespace PellaRaInterface
     }
 
     /// <summary>
-    /// Limits a melt peak must meet: height on the normalised derivative, widths and spacing in
-    /// degrees, and the fit quality (R²).
+    /// Limits a melt peak must meet: MinPeakHeight on the normalised derivative; MaxPeakWidth,
+    /// MinPeakWidth and MinDistanceBetweenPeak in degrees, not points: melts are read in steps of
+    /// 0.1 to 0.5 degree, and a product's peak is some 2 to 9 degrees wide at its foot at any
+    /// step, but anything from 4 to 90 points. The width is 4 Sigma of the fitted Gaussian (its
+    /// width where it has fallen to 14% of its height), the distance is between peak centres, and
+    /// PeakQuality is the least R² of the Gaussian over the peak.
     /// </summary>
     public class GaussPeakProperty
     {
@@ -102,7 +106,25 @@ namespace PellaRaInterface
     }
 
     /// <summary>
-    /// Parameters of the modelled melting transition, passed by reference to the native code.
+    /// Indices of the local maxima of a curve, with the curve (X, Y) they were found on.
+    /// </summary>
+    public class GaussPeakCandidates : List<int>
+    {
+        public GaussPeakCandidates(double[] x, double[] y)
+        {
+            X = x;
+            Y = y;
+        }
+
+        public double[] X { get; private set; }
+
+        public double[] Y { get; private set; }
+    }
+
+    /// <summary>
+    /// Parameters of the modelled melting transitions, passed by reference to the native code:
+    /// N scales the peak heights, beta is the steepness of each logistic transition (1/degree)
+    /// and Cm its shape exponent (generalised logistic; 1 is the plain logistic).
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
     public struct SigmoidCoeffParam
