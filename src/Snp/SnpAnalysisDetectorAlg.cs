@@ -70,7 +70,6 @@ namespace PellaRa.LineGene.Algorithms.Snp
                     axis_y_location = (int)exper.RuntimeInfo.CycleCount - 3;
                 }
             }
-            else
             {
                 axis_x_location = Convert.ToInt32(exper.Analysis.Setting.SnpSetting.DetectorSettings[0].XCtThreshold);
                 axis_y_location = Convert.ToInt32(exper.Analysis.Setting.SnpSetting.DetectorSettings[0].YCtThreshold);
