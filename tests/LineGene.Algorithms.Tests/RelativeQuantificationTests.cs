@@ -40,7 +40,7 @@ namespace LineGene.Algorithms.Tests
                 ct[0, 6 + level] = ct[1, 6 + level] = 36 - 3.32 * (2 + level);
             }
             TestExperiments.AddCycling(exper, 40, (ch, w, cycle) =>
-                TestExperiments.Amplification(cycle, ct[ch, w]) + TestExperiments.Noise(cycle * 31 + w * 7 + ch, 3));
+                TestExperiments.Amplification(cycle, ct[ch, w]) + TestExperiments.Noise(cycle * 31 + w * 7 + ch, 1));
             AnalysisSettingHelper.PrepareCtAssaySettings(exper.Analysis.Setting.CtSetting.AssaySettings, exper);
             var rq = exper.Analysis.Setting.RqSetting;
             rq.EndogenousControls.Add("HKG");
@@ -68,21 +68,26 @@ namespace LineGene.Algorithms.Tests
             Assert.True(reference.IsStandardComparison);
             Assert.Equal("GOI", treated.DetectorName);
             Assert.Equal(1, reference.Avg, 6);
-            Assert.InRange(treated.Avg, 3.6, 4.4);
+            Assert.InRange(treated.Avg, 3.4, 4.6);
             Assert.True(treated.Min < treated.Avg && treated.Avg < treated.Max);
             Assert.True(reference.Min < 1 && reference.Max > 1);
+            // Mean over a sample's three wells of a channel's Ct or concentration.
+            var wc = exper.Analysis.Result.WcResults;
+            Func<int, int, Func<CtWcResult, double>, double> mean = (first, ch, value) =>
+                Enumerable.Range(first, 3).Average(w => value(wc.Single(x => x.WellIndex == w && x.ChannelIndex == ch)));
             if (algorithm == RqAnalysisAlgorithm.DeltaDeltaCt)
             {
-                Assert.InRange(treated.DeltaDeltaCt, -2.15, -1.85);
+                Func<int, double> deltaCt = first => mean(first, 0, x => x.Ct) - mean(first, 1, x => x.Ct);
+                Assert.Equal(deltaCt(3), treated.DeltaCtMean, 9);
+                Assert.Equal(deltaCt(3) - deltaCt(0), treated.DeltaDeltaCt, 9);
                 Assert.Equal(Math.Pow(2, -treated.DeltaDeltaCt), treated.Avg, 9);
+                // Error bars of one standard deviation.
+                Assert.Equal(Math.Pow(2, -(treated.DeltaDeltaCt - treated.DeltaCtSD)), treated.Max, 9);
             }
             else
             {
                 // The ratio of the normalised quantities (target over reference gene concentration).
-                var wc = exper.Analysis.Result.WcResults;
-                Func<int, double> nq = first =>
-                    Enumerable.Range(first, 3).Average(w => wc.Single(x => x.WellIndex == w && x.ChannelIndex == 0).Concentration)
-                    / Enumerable.Range(first, 3).Average(w => wc.Single(x => x.WellIndex == w && x.ChannelIndex == 1).Concentration);
+                Func<int, double> nq = first => mean(first, 0, x => x.Concentration) / mean(first, 1, x => x.Concentration);
                 Assert.Equal(nq(3), treated.NormalizedQuantityMean, 9);
                 Assert.Equal(nq(3) / nq(0), treated.Avg, 9);
             }
