@@ -11,8 +11,14 @@ namespace PellaRaInterface
     public static partial class PellaRaAlg
     {
         /// <summary>
-        /// The automatic Linreg threshold is this many baseline noise SDs; a curve must also rise this
-        /// far above its baseline to count as amplified.
+        /// The automatic Linreg threshold is this many baseline noise SDs (of the smoothed curves the
+        /// library passes in): high enough that the error of the extended baseline moves Ct little,
+        /// low enough to stay in the exponential phase of real curves.
+        /// </summary>
+        private const double ThresholdFold = 40;
+
+        /// <summary>
+        /// A curve must rise this many baseline noise SDs above its baseline to count as amplified.
         /// </summary>
         private const double NoiseFold = 10;
 
@@ -26,13 +32,13 @@ namespace PellaRaInterface
         /// Per well: Linreg keeps a manual baseline (Startpoint..Endpoint inside the curve) or finds
         /// one (FindBaseline) and writes it back; Sigmod fits the six-coefficient curve by
         /// Levenberg-Marquardt least squares and keeps its amplification part (a = c = 0) and Cy0.
-        /// Returns NoiseFold times the pooled baseline noise (Linreg), or the mean height of the
-        /// amplified wells' fitted curves at their maximum second derivative (Sigmod; the noise rule
-        /// when no well amplified).
+        /// Returns ThresholdFold times the baseline noise (Linreg), or the mean height of the amplified
+        /// wells' fitted curves at their maximum second derivative (Sigmod; the noise rule when no
+        /// well amplified).
         /// </summary>
         public static double CalcThresholdAlg(ref FittingResult[] fitResults, double[] data, int wellCount, int cycleCount)
         {
-            double noiseSum = 0;
+            double noise = BaselineNoise(data, wellCount, cycleCount);
             var heights = new List<double>();
             for (int i = 0; i < wellCount; i++)
             {
@@ -42,15 +48,14 @@ namespace PellaRaInterface
                 bool amplified = false;
                 if (!manual)
                 {
-                    amplified = FindBaseline(y, out start, out end);
+                    amplified = FindBaseline(y, noise, out start, out end);
                 }
-                double intercept, slope;
-                double noise = FitLine(y, start, end, out intercept, out slope);
-                noiseSum += noise * noise;
                 fitResults[i].Startpoint = (short)start;
                 fitResults[i].Endpoint = (short)end;
                 if (fitResults[i].Method == (short)FitMethod.Sigmod)
                 {
+                    double intercept, slope;
+                    FitLine(y, start, end, out intercept, out slope);
                     fitResults[i].SigmoidCoeff = amplified ? FitSigmoid(y, intercept, slope) : null;
                     if (fitResults[i].SigmoidCoeff == null)
                     {
@@ -65,11 +70,7 @@ namespace PellaRaInterface
                     heights.Add(height);
                 }
             }
-            if (heights.Count > 0)
-            {
-                return heights.Average();
-            }
-            return wellCount == 0 ? double.NaN : NoiseFold * Math.Sqrt(noiseSum / wellCount);
+            return heights.Count > 0 ? heights.Average() : ThresholdFold * noise;
         }
 
         /// <summary>
@@ -122,7 +123,7 @@ namespace PellaRaInterface
                 int start = fitResults[i].Startpoint, end = fitResults[i].Endpoint;
                 if (!(start >= 1 && end > start && end <= cycleCount))
                 {
-                    FindBaseline(y, out start, out end);
+                    FindBaseline(y, BaselineNoise(data, wellCount, cycleCount), out start, out end);
                     fitResults[i].Startpoint = (short)start;
                     fitResults[i].Endpoint = (short)end;
                 }
@@ -157,8 +158,7 @@ namespace PellaRaInterface
 
         /// <summary>
         /// Least-squares line through cycles start..end (1-based, x = cycle number); returns the SD of
-        /// its residuals, never below 0.05% of the baseline level (the resolution of the readings), so
-        /// noise-free data gets a usable noise.
+        /// its residuals.
         /// </summary>
         private static double FitLine(double[] y, int start, int end, out double intercept, out double slope)
         {
@@ -184,48 +184,85 @@ namespace PellaRaInterface
                 double r = y[c - 1] - (intercept + slope * c);
                 ss += r * r;
             }
-            double sd = count > 2 ? Math.Sqrt(ss / (count - 2)) : 0;
-            return Math.Max(sd, 5e-4 * Math.Abs(my));
+            return count > 2 ? Math.Sqrt(ss / (count - 2)) : 0;
+        }
+
+        private const int FirstBaselineCycle = 3;
+
+        private const int MinBaselineLength = 6;
+
+        /// <summary>
+        /// The baseline noise SD of the plate: the median over the wells of the residual SD of the
+        /// line through their baselines, never below 0.05% of the median level there (the resolution
+        /// of the readings), so noise-free data still gets a usable noise. The baselines are found
+        /// with the noise of the first MinBaselineLength baseline cycles, which a line through so few
+        /// readings understates.
+        /// </summary>
+        private static double BaselineNoise(double[] data, int wellCount, int cycleCount)
+        {
+            double noise = 0;
+            for (int pass = 0; pass < 2; pass++)
+            {
+                var sds = new List<double>();
+                var levels = new List<double>();
+                for (int i = 0; i < wellCount; i++)
+                {
+                    double[] y = WellCurve(data, i, cycleCount);
+                    int start = FirstCycle(cycleCount), end = Math.Min(cycleCount, start + MinBaselineLength - 1);
+                    if (pass == 1)
+                    {
+                        FindBaseline(y, noise, out start, out end);
+                    }
+                    double intercept, slope;
+                    sds.Add(FitLine(y, start, end, out intercept, out slope));
+                    levels.Add(Math.Abs(intercept + slope * (start + end) / 2.0));
+                }
+                noise = sds.Count == 0 ? 0 : Math.Max(Median(sds), 5e-4 * Median(levels));
+            }
+            return noise;
+        }
+
+        private static int FirstCycle(int cycleCount)
+        {
+            return cycleCount >= FirstBaselineCycle + MinBaselineLength + 3 ? FirstBaselineCycle : 1;
         }
 
         /// <summary>
         /// Automatic baseline: from cycle 3 (cycle 1 for short runs), the line through a growing
-        /// window of cycles is extended until the next three readings rise, each more than
-        /// TakeOffFold noise SDs above it (the take-off); the baseline then ends two cycles before
-        /// the window's end. Returns whether the well amplified: a take-off was found and the last
-        /// reading is NoiseFold noise SDs above the baseline; otherwise the baseline is the whole
-        /// curve from its start.
+        /// window of cycles (at least MinBaselineLength) is extended until the next three readings
+        /// rise, each more than TakeOffFold SDs (of a reading about the extended line) above it, and
+        /// the third is at least twice the first (the take-off); the baseline then ends two cycles
+        /// before the window's end. Returns whether the well amplified: a take-off was
+        /// found and the last reading is NoiseFold noise SDs above the baseline; otherwise the
+        /// baseline is the whole curve from its start.
         /// </summary>
-        private static bool FindBaseline(double[] y, out int start, out int end)
+        private static bool FindBaseline(double[] y, double noise, out int start, out int end)
         {
             int n = y.Length;
-            start = n >= 10 ? 3 : 1;
+            start = FirstCycle(n);
             end = n;
-            const int minLength = 5;
-            // A short window can understate the noise, so it is never taken below the robust spread
-            // (1.4826 times the median absolute deviation) of the curve's second differences.
-            var d2 = Enumerable.Range(1, Math.Max(0, n - 2)).Select(j => y[j + 1] - 2 * y[j] + y[j - 1]).ToArray();
-            double spread = d2.Length == 0 ? 0 : 1.4826 * Median(d2.Select(d => Math.Abs(d - Median(d2))));
-            for (int last = start + minLength - 1; last + 3 <= n; last++)
+            for (int last = start + MinBaselineLength - 1; last + 3 <= n; last++)
             {
                 double intercept, slope;
-                double noise = Math.Max(spread, FitLine(y, start, last, out intercept, out slope));
-                double prev = double.NegativeInfinity;
+                FitLine(y, start, last, out intercept, out slope);
+                int count = last - start + 1;
+                double mean = (start + last) / 2.0, sxx = count * (count * count - 1) / 12.0;
+                var rises = new double[3];
                 bool takeOff = true;
-                for (int c = last + 1; c <= last + 3; c++)
+                for (int k = 0; k < 3 && takeOff; k++)
                 {
-                    double r = y[c - 1] - (intercept + slope * c);
-                    if (r <= TakeOffFold * noise || r <= prev)
-                    {
-                        takeOff = false;
-                        break;
-                    }
-                    prev = r;
+                    int c = last + 1 + k;
+                    rises[k] = y[c - 1] - (intercept + slope * c);
+                    // The SD of a reading about the line extended this far.
+                    double sd = noise * Math.Sqrt(1 + 1.0 / count + (c - mean) * (c - mean) / sxx);
+                    takeOff = rises[k] > TakeOffFold * sd && (k == 0 || rises[k] > rises[k - 1]);
                 }
-                if (takeOff)
+                // An amplification at least doubles over the three readings; a wrong slope of the
+                // line only makes them grow in a straight line.
+                if (takeOff && rises[2] >= 2 * rises[0])
                 {
                     int baselineEnd = Math.Max(start + 2, last - 2);
-                    noise = Math.Max(spread, FitLine(y, start, baselineEnd, out intercept, out slope));
+                    FitLine(y, start, baselineEnd, out intercept, out slope);
                     if (y[n - 1] - (intercept + slope * n) >= NoiseFold * noise)
                     {
                         end = baselineEnd;
