@@ -86,9 +86,7 @@ namespace PellaRa.LineGene.Algorithms.Commons
                 }
                 if (!_highs.ContainsKey(channelIndex))
                 {
-                    // X values start at the array position, not StartTemp plus that position,
-                    // unlike the low-range fit.
-                    var tempIndex = SrcCoe.MeltIntensities[channelIndex].Length - 4;
+                    var tempIndex = SrcCoe.StartTemp + SrcCoe.MeltIntensities[channelIndex].Length - 4;
                     var points = SrcCoe.MeltIntensities[channelIndex].Skip(SrcCoe.MeltIntensities[channelIndex].Length - 4).Select(x => new PointF(tempIndex++, (float)x)).ToArray();
                     var line = LinearLeastSquareMethod.Fitting(points);
                     _highs.Add(channelIndex, line);
