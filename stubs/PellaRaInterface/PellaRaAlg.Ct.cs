@@ -192,32 +192,41 @@ namespace PellaRaInterface
         private const int MinBaselineLength = 6;
 
         /// <summary>
-        /// The baseline noise SD of the plate: the median over the wells of the residual SD of the
-        /// line through their baselines, never below 0.05% of the median level there (the resolution
-        /// of the readings), so noise-free data still gets a usable noise. The baselines are found
-        /// with the noise of the first MinBaselineLength baseline cycles, which a line through so few
-        /// readings understates.
+        /// The baseline noise SD of the plate: the residual SD of the lines through the wells'
+        /// baselines, pooled over the wells, never below 0.05% of the median baseline level (the
+        /// resolution of the readings), so noise-free data still gets a usable noise. The baselines
+        /// are found twice, first with the median noise of the wells' first MinBaselineLength
+        /// baseline cycles (a line through so few smoothed readings understates it), then with the
+        /// pooled noise of the baselines found.
         /// </summary>
         private static double BaselineNoise(double[] data, int wellCount, int cycleCount)
         {
             double noise = 0;
-            for (int pass = 0; pass < 2; pass++)
+            for (int pass = 0; pass < 3; pass++)
             {
                 var sds = new List<double>();
                 var levels = new List<double>();
+                double squares = 0, freedom = 0;
                 for (int i = 0; i < wellCount; i++)
                 {
                     double[] y = WellCurve(data, i, cycleCount);
                     int start = FirstCycle(cycleCount), end = Math.Min(cycleCount, start + MinBaselineLength - 1);
-                    if (pass == 1)
+                    if (pass > 0)
                     {
                         FindBaseline(y, noise, out start, out end);
                     }
                     double intercept, slope;
-                    sds.Add(FitLine(y, start, end, out intercept, out slope));
+                    double sd = FitLine(y, start, end, out intercept, out slope);
+                    sds.Add(sd);
+                    squares += sd * sd * Math.Max(0, end - start - 1);
+                    freedom += Math.Max(0, end - start - 1);
                     levels.Add(Math.Abs(intercept + slope * (start + end) / 2.0));
                 }
-                noise = sds.Count == 0 ? 0 : Math.Max(Median(sds), 5e-4 * Median(levels));
+                if (sds.Count == 0)
+                {
+                    return 0;
+                }
+                noise = Math.Max(pass == 0 || freedom == 0 ? Median(sds) : Math.Sqrt(squares / freedom), 5e-4 * Median(levels));
             }
             return noise;
         }
@@ -230,8 +239,9 @@ namespace PellaRaInterface
         /// <summary>
         /// Automatic baseline: from cycle 3 (cycle 1 for short runs), the line through a growing
         /// window of cycles (at least MinBaselineLength) is extended until the next three readings
-        /// rise, each more than TakeOffFold SDs (of a reading about the extended line) above it, and
-        /// the third is at least twice the first (the take-off); the baseline then ends two cycles
+        /// rise, each more than TakeOffFold SDs (of a reading about the extended line) above it, ever
+        /// faster, the third at least twice the first and three readings later at least three
+        /// times as high again (the take-off); the baseline then ends two cycles
         /// before the window's end. Returns whether the well amplified: a take-off was
         /// found and the last reading is NoiseFold noise SDs above the baseline; otherwise the
         /// baseline is the whole curve from its start.
@@ -257,9 +267,18 @@ namespace PellaRaInterface
                     double sd = noise * Math.Sqrt(1 + 1.0 / count + (c - mean) * (c - mean) / sxx);
                     takeOff = rises[k] > TakeOffFold * sd && (k == 0 || rises[k] > rises[k - 1]);
                 }
-                // An amplification at least doubles over the three readings; a wrong slope of the
-                // line only makes them grow in a straight line.
-                if (takeOff && rises[2] >= 2 * rises[0])
+                // An amplification grows faster and faster, at least doubling over the three
+                // readings; a wrong slope of the line, or a bend in the drift, only makes them grow
+                // in a straight line.
+                takeOff = takeOff && rises[2] >= 2 * rises[0] && rises[2] - rises[1] > rises[1] - rises[0];
+                // And it goes on growing: three readings later it is at least three times as high
+                // (a slow wave of noise that the line did not follow stalls).
+                int later = last + 6;
+                if (takeOff && later <= n && y[later - 1] - (intercept + slope * later) < 3 * rises[2])
+                {
+                    continue;
+                }
+                if (takeOff)
                 {
                     int baselineEnd = Math.Max(start + 2, last - 2);
                     FitLine(y, start, baselineEnd, out intercept, out slope);
