@@ -23,10 +23,20 @@ namespace PellaRaInterface
         private const double NoiseFold = 10;
 
         /// <summary>
-        /// A take-off is a run of three rising readings each more than this many noise SDs above the
-        /// baseline line.
+        /// A take-off starts with three rising readings each more than this many SDs (of a reading
+        /// about the extended baseline line) above that line.
         /// </summary>
         private const double TakeOffFold = 5;
+
+        /// <summary>
+        /// Automatic baselines start at this cycle (the first cycles are often unsettled).
+        /// </summary>
+        private const int FirstBaselineCycle = 3;
+
+        /// <summary>
+        /// The fewest cycles of an automatic baseline.
+        /// </summary>
+        private const int MinBaselineLength = 6;
 
         /// <summary>
         /// Per well: Linreg keeps a manual baseline (Startpoint..Endpoint inside the curve) or finds
@@ -117,13 +127,18 @@ namespace PellaRaInterface
         {
             fluData = new double[cycleCount, wellCount];
             var cts = new double[wellCount];
+            double noise = double.NaN;
             for (int i = 0; i < wellCount; i++)
             {
                 double[] y = WellCurve(data, i, cycleCount);
                 int start = fitResults[i].Startpoint, end = fitResults[i].Endpoint;
                 if (!(start >= 1 && end > start && end <= cycleCount))
                 {
-                    FindBaseline(y, BaselineNoise(data, wellCount, cycleCount), out start, out end);
+                    if (double.IsNaN(noise))
+                    {
+                        noise = BaselineNoise(data, wellCount, cycleCount);
+                    }
+                    FindBaseline(y, noise, out start, out end);
                     fitResults[i].Startpoint = (short)start;
                     fitResults[i].Endpoint = (short)end;
                 }
@@ -187,10 +202,6 @@ namespace PellaRaInterface
             return count > 2 ? Math.Sqrt(ss / (count - 2)) : 0;
         }
 
-        private const int FirstBaselineCycle = 3;
-
-        private const int MinBaselineLength = 6;
-
         /// <summary>
         /// The baseline noise SD of the plate: the residual SD of the lines through the wells'
         /// baselines, pooled over the wells, never below 0.05% of the median baseline level (the
@@ -237,14 +248,13 @@ namespace PellaRaInterface
         }
 
         /// <summary>
-        /// Automatic baseline: from cycle 3 (cycle 1 for short runs), the line through a growing
-        /// window of cycles (at least MinBaselineLength) is extended until the next three readings
-        /// rise, each more than TakeOffFold SDs (of a reading about the extended line) above it, ever
-        /// faster, the third at least twice the first and three readings later at least three
-        /// times as high again (the take-off); the baseline then ends two cycles
-        /// before the window's end. Returns whether the well amplified: a take-off was
-        /// found and the last reading is NoiseFold noise SDs above the baseline; otherwise the
-        /// baseline is the whole curve from its start.
+        /// Automatic baseline: from FirstBaselineCycle (cycle 1 for short runs), the line through a
+        /// growing window of cycles (at least MinBaselineLength) is extended until the next three
+        /// readings rise above it ever faster, each by more than TakeOffFold SDs, the third at least
+        /// twice the first, and three readings later the rise is at least three times the third's
+        /// (the take-off); the baseline then ends two cycles before the window's end. Returns
+        /// whether the well amplified: a take-off was found and the last reading is NoiseFold noise
+        /// SDs above the baseline; otherwise the baseline is the whole curve from its start.
         /// </summary>
         private static bool FindBaseline(double[] y, double noise, out int start, out int end)
         {
