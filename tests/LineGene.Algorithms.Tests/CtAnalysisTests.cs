@@ -209,8 +209,7 @@ namespace LineGene.Algorithms.Tests
             double spill = coefficient(1, 72) / coefficient(0, 72) * Gain(1, 7) / Gain(1, 4) * Gain(0, 4) / Gain(0, 5);
 
             var exper = new Experiment(2);
-            TestExperiments.AddDetector(exper, "D", new Dye("FAM", 1), new Dye("HEX", 2));
-            var detector = exper.Detector_Collection[0];
+            var detector = TestExperiments.AddDetector(exper, "D", new Dye("FAM", 1), new Dye("HEX", 2));
             TestExperiments.AddTask(exper, 0, detector, AssayTaskType.Unknown);
             TestExperiments.AddTask(exper, 1, detector, AssayTaskType.Unknown);
             var noise = Noise(6);
