@@ -11,28 +11,44 @@ namespace PellaRaInterface
     public static partial class PellaRaAlg
     {
         /// <summary>
-        /// The automatic Linreg threshold is this many baseline noise SDs; a curve must also rise this
-        /// far above its baseline to count as amplified.
+        /// The automatic Linreg threshold is this many baseline noise SDs (of the smoothed curves the
+        /// library passes in): high enough that the error of the extended baseline moves Ct little,
+        /// low enough to stay in the exponential phase of real curves.
+        /// </summary>
+        private const double ThresholdFold = 40;
+
+        /// <summary>
+        /// A curve must rise this many baseline noise SDs above its baseline to count as amplified.
         /// </summary>
         private const double NoiseFold = 10;
 
         /// <summary>
-        /// A take-off is a run of three rising readings each more than this many noise SDs above the
-        /// baseline line.
+        /// A take-off starts with three rising readings each more than this many SDs (of a reading
+        /// about the extended baseline line) above that line.
         /// </summary>
         private const double TakeOffFold = 5;
+
+        /// <summary>
+        /// Automatic baselines start at this cycle (the first cycles are often unsettled).
+        /// </summary>
+        private const int FirstBaselineCycle = 3;
+
+        /// <summary>
+        /// The fewest cycles of an automatic baseline.
+        /// </summary>
+        private const int MinBaselineLength = 6;
 
         /// <summary>
         /// Per well: Linreg keeps a manual baseline (Startpoint..Endpoint inside the curve) or finds
         /// one (FindBaseline) and writes it back; Sigmod fits the six-coefficient curve by
         /// Levenberg-Marquardt least squares and keeps its amplification part (a = c = 0) and Cy0.
-        /// Returns NoiseFold times the pooled baseline noise (Linreg), or the mean height of the
-        /// amplified wells' fitted curves at their maximum second derivative (Sigmod; the noise rule
-        /// when no well amplified).
+        /// Returns ThresholdFold times the baseline noise (Linreg), or the mean height of the amplified
+        /// wells' fitted curves at their maximum second derivative (Sigmod; the noise rule when no
+        /// well amplified).
         /// </summary>
         public static double CalcThresholdAlg(ref FittingResult[] fitResults, double[] data, int wellCount, int cycleCount)
         {
-            double noiseSum = 0;
+            double noise = BaselineNoise(data, wellCount, cycleCount);
             var heights = new List<double>();
             for (int i = 0; i < wellCount; i++)
             {
@@ -42,15 +58,14 @@ namespace PellaRaInterface
                 bool amplified = false;
                 if (!manual)
                 {
-                    amplified = FindBaseline(y, out start, out end);
+                    amplified = FindBaseline(y, noise, out start, out end);
                 }
-                double intercept, slope;
-                double noise = FitLine(y, start, end, out intercept, out slope);
-                noiseSum += noise * noise;
                 fitResults[i].Startpoint = (short)start;
                 fitResults[i].Endpoint = (short)end;
                 if (fitResults[i].Method == (short)FitMethod.Sigmod)
                 {
+                    double intercept, slope;
+                    FitLine(y, start, end, out intercept, out slope);
                     fitResults[i].SigmoidCoeff = amplified ? FitSigmoid(y, intercept, slope) : null;
                     if (fitResults[i].SigmoidCoeff == null)
                     {
@@ -65,11 +80,7 @@ namespace PellaRaInterface
                     heights.Add(height);
                 }
             }
-            if (heights.Count > 0)
-            {
-                return heights.Average();
-            }
-            return wellCount == 0 ? double.NaN : NoiseFold * Math.Sqrt(noiseSum / wellCount);
+            return heights.Count > 0 ? heights.Average() : ThresholdFold * noise;
         }
 
         /// <summary>
@@ -116,13 +127,18 @@ namespace PellaRaInterface
         {
             fluData = new double[cycleCount, wellCount];
             var cts = new double[wellCount];
+            double noise = double.NaN;
             for (int i = 0; i < wellCount; i++)
             {
                 double[] y = WellCurve(data, i, cycleCount);
                 int start = fitResults[i].Startpoint, end = fitResults[i].Endpoint;
                 if (!(start >= 1 && end > start && end <= cycleCount))
                 {
-                    FindBaseline(y, out start, out end);
+                    if (double.IsNaN(noise))
+                    {
+                        noise = BaselineNoise(data, wellCount, cycleCount);
+                    }
+                    FindBaseline(y, noise, out start, out end);
                     fitResults[i].Startpoint = (short)start;
                     fitResults[i].Endpoint = (short)end;
                 }
@@ -157,8 +173,7 @@ namespace PellaRaInterface
 
         /// <summary>
         /// Least-squares line through cycles start..end (1-based, x = cycle number); returns the SD of
-        /// its residuals, never below 0.05% of the baseline level (the resolution of the readings), so
-        /// noise-free data gets a usable noise.
+        /// its residuals.
         /// </summary>
         private static double FitLine(double[] y, int start, int end, out double intercept, out double slope)
         {
@@ -184,48 +199,99 @@ namespace PellaRaInterface
                 double r = y[c - 1] - (intercept + slope * c);
                 ss += r * r;
             }
-            double sd = count > 2 ? Math.Sqrt(ss / (count - 2)) : 0;
-            return Math.Max(sd, 5e-4 * Math.Abs(my));
+            return count > 2 ? Math.Sqrt(ss / (count - 2)) : 0;
         }
 
         /// <summary>
-        /// Automatic baseline: from cycle 3 (cycle 1 for short runs), the line through a growing
-        /// window of cycles is extended until the next three readings rise, each more than
-        /// TakeOffFold noise SDs above it (the take-off); the baseline then ends two cycles before
-        /// the window's end. Returns whether the well amplified: a take-off was found and the last
-        /// reading is NoiseFold noise SDs above the baseline; otherwise the baseline is the whole
-        /// curve from its start.
+        /// The baseline noise SD of the plate: the residual SD of the lines through the wells'
+        /// baselines, pooled over the wells, never below 0.05% of the median baseline level (the
+        /// resolution of the readings), so noise-free data still gets a usable noise. The baselines
+        /// are found twice, first with the median noise of the wells' first MinBaselineLength
+        /// baseline cycles (a line through so few smoothed readings understates it), then with the
+        /// pooled noise of the baselines found.
         /// </summary>
-        private static bool FindBaseline(double[] y, out int start, out int end)
+        private static double BaselineNoise(double[] data, int wellCount, int cycleCount)
+        {
+            double noise = 0;
+            for (int pass = 0; pass < 3; pass++)
+            {
+                var sds = new List<double>();
+                var levels = new List<double>();
+                double squares = 0, freedom = 0;
+                for (int i = 0; i < wellCount; i++)
+                {
+                    double[] y = WellCurve(data, i, cycleCount);
+                    int start = FirstCycle(cycleCount), end = Math.Min(cycleCount, start + MinBaselineLength - 1);
+                    if (pass > 0)
+                    {
+                        FindBaseline(y, noise, out start, out end);
+                    }
+                    double intercept, slope;
+                    double sd = FitLine(y, start, end, out intercept, out slope);
+                    sds.Add(sd);
+                    squares += sd * sd * Math.Max(0, end - start - 1);
+                    freedom += Math.Max(0, end - start - 1);
+                    levels.Add(Math.Abs(intercept + slope * (start + end) / 2.0));
+                }
+                if (sds.Count == 0)
+                {
+                    return 0;
+                }
+                noise = Math.Max(pass == 0 || freedom == 0 ? Median(sds) : Math.Sqrt(squares / freedom), 5e-4 * Median(levels));
+            }
+            return noise;
+        }
+
+        private static int FirstCycle(int cycleCount)
+        {
+            return cycleCount >= FirstBaselineCycle + MinBaselineLength + 3 ? FirstBaselineCycle : 1;
+        }
+
+        /// <summary>
+        /// Automatic baseline: from FirstBaselineCycle (cycle 1 for short runs), the line through a
+        /// growing window of cycles (at least MinBaselineLength) is extended until the next three
+        /// readings rise above it ever faster, each by more than TakeOffFold SDs, the third at least
+        /// twice the first, and three readings later the rise is at least three times the third's
+        /// (the take-off); the baseline then ends two cycles before the window's end. Returns
+        /// whether the well amplified: a take-off was found and the last reading is NoiseFold noise
+        /// SDs above the baseline; otherwise the baseline is the whole curve from its start.
+        /// </summary>
+        private static bool FindBaseline(double[] y, double noise, out int start, out int end)
         {
             int n = y.Length;
-            start = n >= 10 ? 3 : 1;
+            start = FirstCycle(n);
             end = n;
-            const int minLength = 5;
-            // A short window can understate the noise, so it is never taken below the robust spread
-            // (1.4826 times the median absolute deviation) of the curve's second differences.
-            var d2 = Enumerable.Range(1, Math.Max(0, n - 2)).Select(j => y[j + 1] - 2 * y[j] + y[j - 1]).ToArray();
-            double spread = d2.Length == 0 ? 0 : 1.4826 * Median(d2.Select(d => Math.Abs(d - Median(d2))));
-            for (int last = start + minLength - 1; last + 3 <= n; last++)
+            for (int last = start + MinBaselineLength - 1; last + 3 <= n; last++)
             {
                 double intercept, slope;
-                double noise = Math.Max(spread, FitLine(y, start, last, out intercept, out slope));
-                double prev = double.NegativeInfinity;
+                FitLine(y, start, last, out intercept, out slope);
+                int count = last - start + 1;
+                double mean = (start + last) / 2.0, sxx = count * (count * count - 1) / 12.0;
+                var rises = new double[3];
                 bool takeOff = true;
-                for (int c = last + 1; c <= last + 3; c++)
+                for (int k = 0; k < 3 && takeOff; k++)
                 {
-                    double r = y[c - 1] - (intercept + slope * c);
-                    if (r <= TakeOffFold * noise || r <= prev)
-                    {
-                        takeOff = false;
-                        break;
-                    }
-                    prev = r;
+                    int c = last + 1 + k;
+                    rises[k] = y[c - 1] - (intercept + slope * c);
+                    // The SD of a reading about the line extended this far.
+                    double sd = noise * Math.Sqrt(1 + 1.0 / count + (c - mean) * (c - mean) / sxx);
+                    takeOff = rises[k] > TakeOffFold * sd && (k == 0 || rises[k] > rises[k - 1]);
+                }
+                // An amplification grows faster and faster, at least doubling over the three
+                // readings; a wrong slope of the line, or a bend in the drift, only makes them grow
+                // in a straight line.
+                takeOff = takeOff && rises[2] >= 2 * rises[0] && rises[2] - rises[1] > rises[1] - rises[0];
+                // And it goes on growing: three readings later it is at least three times as high
+                // (a slow wave of noise that the line did not follow stalls).
+                int later = last + 6;
+                if (takeOff && later <= n && y[later - 1] - (intercept + slope * later) < 3 * rises[2])
+                {
+                    continue;
                 }
                 if (takeOff)
                 {
                     int baselineEnd = Math.Max(start + 2, last - 2);
-                    noise = Math.Max(spread, FitLine(y, start, baselineEnd, out intercept, out slope));
+                    FitLine(y, start, baselineEnd, out intercept, out slope);
                     if (y[n - 1] - (intercept + slope * n) >= NoiseFold * noise)
                     {
                         end = baselineEnd;
