@@ -16,21 +16,17 @@ namespace LineGene.Algorithms.Tests
         private static readonly double[] Levels = { 1e6, 1e5, 1e4, 1e3, 1e2 };
 
         /// <summary>
+        /// Uniform noise of this amplitude has an SD of 5.
+        /// </summary>
+        private const double NoiseAmplitude = 8.66;
+
+        /// <summary>
         /// The Ct a concentration gets on the test's dilution line (3.32 cycles per ten-fold), 0 for
         /// none.
         /// </summary>
         private static double TrueCt(double concentration)
         {
             return concentration > 0 ? 36 - 3.3219 * Math.Log10(concentration) : 0;
-        }
-
-        /// <summary>
-        /// Repeatable Gaussian noise of the given SD.
-        /// </summary>
-        private static Func<double> Noise(int seed, double sd = 5)
-        {
-            var random = new Random(seed);
-            return () => sd * Math.Sqrt(-2 * Math.Log(1 - random.NextDouble())) * Math.Cos(2 * Math.PI * random.NextDouble());
         }
 
         /// <summary>
@@ -46,8 +42,8 @@ namespace LineGene.Algorithms.Tests
                 TestExperiments.AddTask(exper, i, detector, wells[i].Task,
                     wells[i].Task == AssayTaskType.Standard ? wells[i].Concentration : 0, wells[i].Sample);
             }
-            var noise = Noise(seed);
-            TestExperiments.AddCycling(exper, 40, (ch, w, c) => TestExperiments.Amplification(c, TrueCt(wells[w].Concentration)) + noise());
+            TestExperiments.AddCycling(exper, 40, (ch, w, c) => TestExperiments.Amplification(c, TrueCt(wells[w].Concentration))
+                + TestExperiments.Noise(seed * 4099 + w * 41 + c, NoiseAmplitude));
             return exper;
         }
 
@@ -212,15 +208,15 @@ namespace LineGene.Algorithms.Tests
             var detector = TestExperiments.AddDetector(exper, "D", new Dye("FAM", 1), new Dye("HEX", 2));
             TestExperiments.AddTask(exper, 0, detector, AssayTaskType.Unknown);
             TestExperiments.AddTask(exper, 1, detector, AssayTaskType.Unknown);
-            var noise = Noise(6);
             var fam = new double[2, 41];
             TestExperiments.AddCycling(exper, 40, (ch, w, c) =>
             {
                 if (ch == 0)
                 {
-                    return fam[w, c] = TestExperiments.Amplification(c, w == 0 ? 20 : 0) + noise();
+                    return fam[w, c] = TestExperiments.Amplification(c, w == 0 ? 20 : 0) + TestExperiments.Noise(w * 41 + c, NoiseAmplitude);
                 }
-                return TestExperiments.Amplification(c, w == 1 ? 24 : 0, 500, 4000) + noise() + spill * fam[w, c];
+                return TestExperiments.Amplification(c, w == 1 ? 24 : 0, 500, 4000) + TestExperiments.Noise(4099 + w * 41 + c, NoiseAmplitude)
+                    + spill * fam[w, c];
             });
             exper.RawData.ForEach(x => x.Temp = 72);
             exper.Calibration.CrosstalkEnabled = true;
@@ -261,9 +257,8 @@ namespace LineGene.Algorithms.Tests
             exper.Dye_Collection.Add(new Dye("ROX", 3));
             TestExperiments.AddTask(exper, 0, detector, AssayTaskType.Unknown);
             TestExperiments.AddTask(exper, 1, detector, AssayTaskType.Unknown);
-            var noise = Noise(7);
             TestExperiments.AddCycling(exper, 40, (ch, w, c) =>
-                (w == 0 ? 1 : 0.5) * (ch == 2 ? 2000 + noise() : TestExperiments.Amplification(c, 26) + noise()));
+                (w == 0 ? 1 : 0.5) * ((ch == 2 ? 2000 : TestExperiments.Amplification(c, 26)) + TestExperiments.Noise(ch * 4099 + w * 41 + c, NoiseAmplitude)));
             if (passiveReference)
             {
                 exper.Experiment_Property.PassiveReferenceDyeName = "ROX";

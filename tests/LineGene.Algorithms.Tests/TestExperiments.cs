@@ -99,11 +99,13 @@ namespace LineGene.Algorithms.Tests
         }
 
         /// <summary>
-        /// Small deterministic noise in [-amplitude, amplitude].
+        /// Repeatable noise in [-amplitude, amplitude]: a hash of the seed, so that neighbouring
+        /// seeds give unrelated values.
         /// </summary>
         public static double Noise(int seed, double amplitude)
         {
-            return amplitude * Math.Sin(seed * 12.9898 + 78.233);
+            double hash = Math.Sin(seed * 12.9898 + 78.233) * 43758.5453;
+            return amplitude * (2 * (hash - Math.Floor(hash)) - 1);
         }
 
         /// <summary>
