@@ -338,12 +338,11 @@ namespace PellaRa.LineGene.Models
     }
 
     /// <summary>
-    /// Peak settings of one melt assay; Used selects Gaussian peak fitting over the modelled
-    /// melting curve.
+    /// The setting of one assay's melt or HRM analysis, matched by detector name and channel.
     /// </summary>
-    public class MeltAssayAnalysisSetting
+    public abstract class AssayAnalysisSetting
     {
-        public MeltAssayAnalysisSetting(Assay assay)
+        protected AssayAnalysisSetting(Assay assay)
         {
             Assay = assay;
         }
@@ -362,6 +361,23 @@ namespace PellaRa.LineGene.Models
 
         public bool Used { get; set; }
 
+        internal object Clone()
+        {
+            return MemberwiseClone();
+        }
+    }
+
+    /// <summary>
+    /// Peak settings of one melt assay; Used selects Gaussian peak fitting over the modelled
+    /// melting curve.
+    /// </summary>
+    public class MeltAssayAnalysisSetting : AssayAnalysisSetting
+    {
+        public MeltAssayAnalysisSetting(Assay assay)
+            : base(assay)
+        {
+        }
+
         public double MinTm { get; set; }
 
         public double MaxWidth { get; set; }
@@ -375,11 +391,6 @@ namespace PellaRa.LineGene.Models
         public double MinTem { get; set; }
 
         public double MaxTem { get; set; }
-
-        internal object Clone()
-        {
-            return MemberwiseClone();
-        }
     }
 
     public class HRMAnalysisSetting
@@ -410,26 +421,12 @@ namespace PellaRa.LineGene.Models
     /// <summary>
     /// Pre- and post-melt regions of one HRM assay; Used detects them automatically.
     /// </summary>
-    public class HRMAssayAnalysisSetting
+    public class HRMAssayAnalysisSetting : AssayAnalysisSetting
     {
         public HRMAssayAnalysisSetting(Assay assay)
+            : base(assay)
         {
-            Assay = assay;
         }
-
-        public Assay Assay { get; private set; }
-
-        public string DetectorName
-        {
-            get { return Assay.Detector.Name; }
-        }
-
-        public byte ChannelIndex
-        {
-            get { return Assay.ChannelIndex; }
-        }
-
-        public bool Used { get; set; }
 
         public double PreMeltStart { get; set; }
 
@@ -438,11 +435,6 @@ namespace PellaRa.LineGene.Models
         public double PostMeltStart { get; set; }
 
         public double PostMeltStop { get; set; }
-
-        internal object Clone()
-        {
-            return MemberwiseClone();
-        }
     }
 
     public class SnpAnalysisSetting
