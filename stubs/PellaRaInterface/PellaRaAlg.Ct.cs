@@ -172,37 +172,6 @@ namespace PellaRaInterface
         }
 
         /// <summary>
-        /// Least-squares line through cycles start..end (1-based, x = cycle number); returns the SD of
-        /// its residuals.
-        /// </summary>
-        private static double FitLine(double[] y, int start, int end, out double intercept, out double slope)
-        {
-            int count = end - start + 1;
-            double mx = 0, my = 0, sxx = 0, sxy = 0;
-            for (int c = start; c <= end; c++)
-            {
-                mx += c;
-                my += y[c - 1];
-            }
-            mx /= count;
-            my /= count;
-            for (int c = start; c <= end; c++)
-            {
-                sxx += (c - mx) * (c - mx);
-                sxy += (c - mx) * (y[c - 1] - my);
-            }
-            slope = sxx == 0 ? 0 : sxy / sxx;
-            intercept = my - slope * mx;
-            double ss = 0;
-            for (int c = start; c <= end; c++)
-            {
-                double r = y[c - 1] - (intercept + slope * c);
-                ss += r * r;
-            }
-            return count > 2 ? Math.Sqrt(ss / (count - 2)) : 0;
-        }
-
-        /// <summary>
         /// The baseline noise SD of the plate: the residual SD of the lines through the wells'
         /// baselines, pooled over the wells, never below 0.05% of the median baseline level (the
         /// resolution of the readings), so noise-free data still gets a usable noise. The baselines

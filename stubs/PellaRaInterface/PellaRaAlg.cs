@@ -37,22 +37,42 @@ namespace PellaRaInterface
             for (int i = 0; i < n; i++)
             {
                 int from = Math.Max(0, Math.Min(i - width / 2, n - width));
-                double mx = 0, my = 0, sxx = 0, sxy = 0;
-                for (int j = from; j < from + width; j++)
-                {
-                    mx += j;
-                    my += y[j];
-                }
-                mx /= width;
-                my /= width;
-                for (int j = from; j < from + width; j++)
-                {
-                    sxx += (j - mx) * (j - mx);
-                    sxy += (j - mx) * (y[j] - my);
-                }
-                result[i] = sxx == 0 ? my : my + sxy / sxx * (i - mx);
+                double intercept, slope;
+                FitLine(y, from + 1, from + width, out intercept, out slope);
+                result[i] = intercept + slope * (i + 1);
             }
             return result;
+        }
+
+        /// <summary>
+        /// Least-squares line through the points start..end of y (1-based, x = position, on a curve
+        /// the cycle number); returns the SD of its residuals.
+        /// </summary>
+        private static double FitLine(double[] y, int start, int end, out double intercept, out double slope)
+        {
+            int count = end - start + 1;
+            double mx = 0, my = 0, sxx = 0, sxy = 0;
+            for (int c = start; c <= end; c++)
+            {
+                mx += c;
+                my += y[c - 1];
+            }
+            mx /= count;
+            my /= count;
+            for (int c = start; c <= end; c++)
+            {
+                sxx += (c - mx) * (c - mx);
+                sxy += (c - mx) * (y[c - 1] - my);
+            }
+            slope = sxx == 0 ? 0 : sxy / sxx;
+            intercept = my - slope * mx;
+            double ss = 0;
+            for (int c = start; c <= end; c++)
+            {
+                double r = y[c - 1] - (intercept + slope * c);
+                ss += r * r;
+            }
+            return count > 2 ? Math.Sqrt(ss / (count - 2)) : 0;
         }
 
         /// <summary>
