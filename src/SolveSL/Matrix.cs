@@ -575,16 +575,15 @@ namespace SolveSL
                 double cc_sum = 0;
                 for (int j = 0; j < cols; j++)
                 {
-                    cc_sum = cc_sum + A[i, j];
+                    cc_sum = cc_sum + Math.Abs(A[i, j]);
                 }
                 cc[i] = cc_sum;
             }
             int nothing;
             // Pivot tolerance scales machine epsilon by the larger dimension and the largest row
-            // sum, so a pivot column whose remaining entries are all at or below it is treated as
-            // zero. Example: 3x4 with largest row sum 10 gives 4 * 2.2204e-16 * 10, about 8.9e-15.
-            // Row sums are signed, so rows with negative sums lower this bound and can drive it to
-            // zero or below.
+            // sum of absolute values, so a pivot column whose remaining entries are all at or below
+            // it is treated as zero. Example: 3x4 with largest row sum 10 gives 4 * 2.2204e-16 * 10,
+            // about 8.9e-15.
             double tol = Math.Max(rows, cols) * 2.2204e-16 * Matrix.ArrayMax(cc, out nothing);
             int i1 = 0;
             int j1 = 0;

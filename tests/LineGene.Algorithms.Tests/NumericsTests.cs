@@ -67,6 +67,13 @@ namespace LineGene.Algorithms.Tests
             Assert.All(Matrix.MatrixToArray(product), x => Assert.Equal(0, x, 10));
             Assert.Throws<Exception>(() => new Matrix(new double[] { 1, 2, 2, 4 }, 2, 2).Inverse());
 
+            var negative = new Matrix(new double[] { -1, -2, -2, -4 }, 2, 2);
+            Assert.Equal(1, Matrix.Rank(negative));
+            Assert.Equal(new double[] { 1, 2, 0, 0 }, Matrix.MatrixToArray(Matrix.matlab_rref(new Matrix(negative), out _)));
+            var negativeNull = Matrix.matlab_null(new Matrix(negative));
+            Assert.Equal(1, negativeNull.Col);
+            Assert.All(Matrix.MatrixToArray(Matrix.MatrixMultiply(negative, negativeNull)), x => Assert.Equal(0, x, 10));
+
             Assert.Equal(3, Matrix.Quantile(new[] { 9, 1, 8, 2, 7, 3, 6, 4, 5, 10 }, 0.25));
         }
 
