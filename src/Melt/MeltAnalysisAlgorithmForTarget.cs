@@ -18,7 +18,7 @@ namespace PellaRa.LineGene.Algorithms.Melt
                 // Fluorescence is read per cycle for this channel and well. The stored curve uses
                 // light smoothing (window 3), while peak detection uses a separate, heavier
                 // smoothing (window 10).
-                double[] fluorecence = target.MeltData.Select(x => x.RawIntensities[channelIndex][well.WellIndex]).ToArray();
+                double[] fluorecence = target.MeltData.Select(x => x.Intensities[channelIndex][well.WellIndex]).ToArray();
                 fluorecence = PellaRaAlg.SuperSmoothAlg(fluorecence, 3);
                 var wellMeltResult = new MeltWcResult(channelIndex, well.WellIndex)
                 {
@@ -27,7 +27,7 @@ namespace PellaRa.LineGene.Algorithms.Melt
                     EndTemp = tempreature[tempreature.Length-1],
                 };
 
-                fluorecence = target.MeltData.Select(x => x.RawIntensities[channelIndex][well.WellIndex]).ToArray();
+                fluorecence = target.MeltData.Select(x => x.Intensities[channelIndex][well.WellIndex]).ToArray();
                 fluorecence = PellaRaAlg.SuperSmoothAlg(fluorecence, 10);
                 double[] new_temp, new_fluo;
                 PellaRaAlg.Melting(tempreature, fluorecence, out new_temp, out new_fluo);

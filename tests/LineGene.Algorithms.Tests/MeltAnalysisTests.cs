@@ -85,6 +85,22 @@ namespace LineGene.Algorithms.Tests
         }
 
         [Fact]
+        public void MeltAnalysisReadsTheCalibratedReadings()
+        {
+            // Well 1 gets half the light of well 0; the dye proportions say so.
+            var exper = MeltExperiment(ExperimentType.Quantification, new[] { new Dye("FAM", 1) },
+                new[] { AssayTaskType.Unknown, AssayTaskType.Unknown },
+                (ch, well, t) => (well == 0 ? 1 : 0.5) * TestExperiments.Melt(t, 80));
+            exper.Calibration.FlrProportionEnabled = true;
+            exper.Calibration.FlrProportion.Proportions = new[] { 1, 0.5, 1 };
+
+            Analyse(exper);
+
+            var wells = exper.Analysis.Result.MeltResult.AssayResults.Single().WcResults;
+            Assert.All(wells[0].Intensities.Zip(wells[1].Intensities), pair => Assert.Equal(pair.First, pair.Second, 20.0));
+        }
+
+        [Fact]
         public void HrmCallsGenotypesFromTheTemplateWellsAndRedoesOnlyTheDifferenceWhenRegionsMove()
         {
             // Wild type melts at 80, the mutant at 81, the heterozygote through its heteroduplex
