@@ -3,8 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MathNet.Numerics.LinearAlgebra;
-using MathNet.Numerics.Optimization;
+using MathNet.Numerics.Statistics;
 
 namespace PellaRaInterface
 {
@@ -150,16 +149,7 @@ namespace PellaRaInterface
                     f[j] = y[j] - (intercept + slope * (j + 1));
                     fluData[j, i] = f[j];
                 }
-                cts[i] = double.NaN;
-                for (int j = Math.Max(1, start - 1); j < cycleCount; j++)
-                {
-                    if (f[j - 1] < threshold && f[j] >= threshold)
-                    {
-                        // Index j is cycle j + 1.
-                        cts[i] = j + (threshold - f[j - 1]) / (f[j] - f[j - 1]);
-                        break;
-                    }
-                }
+                cts[i] = Crossing(f, threshold, Math.Max(1, start - 1), double.NaN);
             }
             return cts;
         }
@@ -206,7 +196,7 @@ namespace PellaRaInterface
                 {
                     return 0;
                 }
-                noise = Math.Max(pass == 0 || freedom == 0 ? Median(sds) : Math.Sqrt(squares / freedom), 5e-4 * Median(levels));
+                noise = Math.Max(pass == 0 || freedom == 0 ? sds.Median() : Math.Sqrt(squares / freedom), 5e-4 * levels.Median());
             }
             return noise;
         }
@@ -272,13 +262,6 @@ namespace PellaRaInterface
             return false;
         }
 
-        private static double Median(IEnumerable<double> values)
-        {
-            var sorted = values.OrderBy(v => v).ToArray();
-            int m = sorted.Length / 2;
-            return sorted.Length % 2 == 1 ? sorted[m] : (sorted[m - 1] + sorted[m]) / 2;
-        }
-
         private static double Sigmoid(double[] p, double x)
         {
             return (p[3] - p[2]) / Math.Pow(1 + Math.Exp(p[1] * (x - p[0])), p[5]) + p[2] + p[4] * x;
@@ -294,25 +277,23 @@ namespace PellaRaInterface
             int n = y.Length;
             var rise = y.Select((v, j) => v - (intercept + slope * (j + 1))).ToArray();
             double height = rise.Max();
-            double x25 = Crossing(rise, height / 4), x50 = Crossing(rise, height / 2), x75 = Crossing(rise, height * 3 / 4);
+            double x25 = Crossing(rise, height / 4, 1, n / 2.0), x50 = Crossing(rise, height / 2, 1, n / 2.0), x75 = Crossing(rise, height * 3 / 4, 1, n / 2.0);
             double k = x75 > x25 ? -2 * Math.Log(3) / (x75 - x25) : -1;
-            var guess = Vector<double>.Build.DenseOfArray(new[] { x50, k, intercept, intercept + height, slope, 1 });
             double span = Math.Max(y.Max() - y.Min(), 1);
-            var lower = Vector<double>.Build.DenseOfArray(new[] { 1.0 - n, -20, y.Min() - span, y.Min() - span, -span, 0.05 });
-            var upper = Vector<double>.Build.DenseOfArray(new[] { 2.0 * n, -0.01, y.Max() + span, y.Max() + 10 * span, span, 20 });
-            guess = guess.PointwiseMaximum(lower + 1e-6).PointwiseMinimum(upper - 1e-6);
+            var lower = new[] { 1.0 - n, -20, y.Min() - span, y.Min() - span, -span, 0.05 };
+            var upper = new[] { 2.0 * n, -0.01, y.Max() + span, y.Max() + 10 * span, span, 20 };
+            var guess = new[] { x50, k, intercept, intercept + height, slope, 1 }
+                .Select((v, i) => Math.Min(Math.Max(v, lower[i] + 1e-6), upper[i] - 1e-6)).ToArray();
 
-            var x = Vector<double>.Build.DenseOfEnumerable(Enumerable.Range(1, n).Select(c => (double)c));
-            var model = ObjectiveFunction.NonlinearModel(
-                (Vector<double> p, double t) => Sigmoid(p.ToArray(), t), x, Vector<double>.Build.DenseOfArray(y), null, 2);
+            var x = Enumerable.Range(1, n).Select(c => (double)c).ToArray();
             double[] fit;
             try
             {
-                fit = new LevenbergMarquardtMinimizer(maximumIterations: 500).FindMinimum(model, guess, lower, upper).MinimizingPoint.ToArray();
+                fit = FitLeastSquares((p, t) => Sigmoid(p.ToArray(), t), x, y, guess, lower, upper, 500);
             }
             catch (Exception)
             {
-                fit = guess.ToArray();
+                fit = guess;
             }
             if (fit.Any(double.IsNaN) || fit[3] - fit[2] <= 0)
             {
@@ -322,18 +303,19 @@ namespace PellaRaInterface
         }
 
         /// <summary>
-        /// Fractional cycle (1-based) where the series first reaches the level.
+        /// Fractional cycle (1-based; index j is cycle j + 1) where the series first rises to the
+        /// level, looking from index from on and interpolating linearly; none when it never does.
         /// </summary>
-        private static double Crossing(double[] r, double level)
+        private static double Crossing(double[] r, double level, int from, double none)
         {
-            for (int j = 1; j < r.Length; j++)
+            for (int j = from; j < r.Length; j++)
             {
                 if (r[j - 1] < level && r[j] >= level)
                 {
                     return j + (level - r[j - 1]) / (r[j] - r[j - 1]);
                 }
             }
-            return r.Length / 2.0;
+            return none;
         }
 
         /// <summary>

@@ -3,8 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MathNet.Numerics.LinearAlgebra;
-using MathNet.Numerics.Optimization;
 
 namespace PellaRaInterface
 {
@@ -102,10 +100,10 @@ namespace PellaRaInterface
                 double halfWidth = x[DownhillEnd(y, top, 1, height / 2)] - x[DownhillEnd(y, top, -1, height / 2)];
                 double[] px = x.Skip(from).Take(to - from + 1).ToArray();
                 double[] py = y.Skip(from).Take(to - from + 1).ToArray();
-                var fit = FitLeastSquares((p, t) => Gauss(p[0], p[1], p[2], t), px, py,
+                var fit = PellaRaAlg.FitLeastSquares((p, t) => Gauss(p[0], p[1], p[2], t), px, py,
                     new[] { height, x[top], Math.Max(halfWidth / 2.355, Math.Abs(px[1] - px[0])) },
                     new[] { 0.0, x[0], 1e-6 },
-                    new[] { 10 * height, x[x.Length - 1], x[x.Length - 1] - x[0] });
+                    new[] { 10 * height, x[x.Length - 1], x[x.Length - 1] - x[0] }, 200);
                 double a = fit[0], mu = fit[1], sigma = fit[2];
 
                 double mean = py.Average();
@@ -152,10 +150,10 @@ namespace PellaRaInterface
         {
             if (coeffs.Mu.Count > 0)
             {
-                var fit = FitLeastSquares((p, t) => Transitions(coeffs, p[0], p[1], p[2], t), _x, _y,
+                var fit = PellaRaAlg.FitLeastSquares((p, t) => Transitions(coeffs, p[0], p[1], p[2], t), _x, _y,
                     new[] { sigmoidParams.N, sigmoidParams.Cm, sigmoidParams.beta },
                     new[] { 1e-6, 0.05, 0.05 },
-                    new[] { 1e3, 20.0, 50.0 });
+                    new[] { 1e3, 20.0, 50.0 }, 200);
                 sigmoidParams.N = fit[0];
                 sigmoidParams.Cm = fit[1];
                 sigmoidParams.beta = fit[2];
@@ -223,21 +221,6 @@ namespace PellaRaInterface
                 sum += n * coeffs.A[i] * 4 * cm * Math.Exp(u - (cm + 1) * Math.Log(1 + Math.Exp(u)));
             }
             return sum;
-        }
-
-        /// <summary>
-        /// Nonlinear least squares of model(p, x) to y within the bounds (MathNet's
-        /// Levenberg-Marquardt with numerical derivatives).
-        /// </summary>
-        private static double[] FitLeastSquares(Func<Vector<double>, double, double> model, double[] x, double[] y,
-            double[] start, double[] lower, double[] upper)
-        {
-            var objective = ObjectiveFunction.NonlinearModel(model, Vector<double>.Build.DenseOfArray(x), Vector<double>.Build.DenseOfArray(y));
-            var minimizer = new LevenbergMarquardtMinimizer(maximumIterations: 200);
-            var startPoint = start.Select((v, i) => Math.Min(Math.Max(v, lower[i]), upper[i])).ToArray();
-            var result = minimizer.FindMinimum(objective, Vector<double>.Build.DenseOfArray(startPoint),
-                Vector<double>.Build.DenseOfArray(lower), Vector<double>.Build.DenseOfArray(upper));
-            return result.MinimizingPoint.ToArray();
         }
     }
 }

@@ -3,6 +3,8 @@
 using System;
 using System.Linq;
 using MathNet.Numerics.Interpolation;
+using MathNet.Numerics.LinearAlgebra;
+using MathNet.Numerics.Optimization;
 
 namespace PellaRaInterface
 {
@@ -73,6 +75,21 @@ namespace PellaRaInterface
                 ss += r * r;
             }
             return count > 2 ? Math.Sqrt(ss / (count - 2)) : 0;
+        }
+
+        /// <summary>
+        /// Nonlinear least squares of model(p, x) to y within the bounds, from start (moved inside
+        /// them): MathNet's Levenberg-Marquardt with numerical derivatives.
+        /// </summary>
+        internal static double[] FitLeastSquares(Func<Vector<double>, double, double> model, double[] x, double[] y,
+            double[] start, double[] lower, double[] upper, int maximumIterations)
+        {
+            var objective = ObjectiveFunction.NonlinearModel(model, Vector<double>.Build.DenseOfArray(x), Vector<double>.Build.DenseOfArray(y));
+            var minimizer = new LevenbergMarquardtMinimizer(maximumIterations: maximumIterations);
+            var startPoint = start.Select((v, i) => Math.Min(Math.Max(v, lower[i]), upper[i])).ToArray();
+            var result = minimizer.FindMinimum(objective, Vector<double>.Build.DenseOfArray(startPoint),
+                Vector<double>.Build.DenseOfArray(lower), Vector<double>.Build.DenseOfArray(upper));
+            return result.MinimizingPoint.ToArray();
         }
 
         /// <summary>
