@@ -58,16 +58,12 @@ namespace PellaRa.LineGene.Algorithms.Snp
                 if (cycle_count <= 35)
                 {
                     exper.Analysis.Setting.SnpSetting.DetectorSettings[0].XCtThreshold = (double)(32);
-                    axis_x_location = (int)32;
                     exper.Analysis.Setting.SnpSetting.DetectorSettings[0].YCtThreshold = (double)(32);
-                    axis_y_location = (int)32;
                 }
                 else
                 {
                     exper.Analysis.Setting.SnpSetting.DetectorSettings[0].XCtThreshold = (double)(cycle_count - 3);
-                    axis_x_location = (int)exper.RuntimeInfo.CycleCount - 3;
                     exper.Analysis.Setting.SnpSetting.DetectorSettings[0].YCtThreshold = (double)(cycle_count - 3);
-                    axis_y_location = (int)exper.RuntimeInfo.CycleCount - 3;
                 }
             }
             {
