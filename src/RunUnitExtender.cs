@@ -173,8 +173,8 @@ namespace PellaRa.LineGene.Algorithms
                             }
                             //构建中间步骤的曲线step.
                             var tmp = step.DeepClone();
-                            // tmp starts at the previous temperature, so the first unit already
-                            // sits one increment away from it.
+                            // tmp starts at the previous temperature, where the first unit sits;
+                            // each later unit is one increment further.
                             tmp.TargetTemp = lastTemp;
                             double lastTemp1 = lastTemp;
                             for (short i = 0; i < cycleCount; ++i)
@@ -188,7 +188,7 @@ namespace PellaRa.LineGene.Algorithms
                                 unit.Cycle = i;
                                 unit.IsMelting = true;
 
-                                if (step.TargetTemp > lastTemp)
+                                if (i > 0 && step.TargetTemp > lastTemp)
                                 {
                                     tmp.TargetTemp += step.StepTemp.Value;
                                     if (tmp.TargetTemp > step.TargetTemp)
@@ -196,7 +196,7 @@ namespace PellaRa.LineGene.Algorithms
                                         tmp.TargetTemp = step.TargetTemp;
                                     }
                                 }
-                                else
+                                else if (i > 0)
                                 {
                                     tmp.TargetTemp -= step.StepTemp.Value;
                                     if (tmp.TargetTemp < step.TargetTemp)

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using PellaRa.LineGene.Algorithms;
 using PellaRa.LineGene.Algorithms.Core;
@@ -15,7 +16,7 @@ namespace CtDemo
     {
         private static int Main(string[] args)
         {
-            var data = args.Length >= 2 ? CSV_RW.CsvToMultiArrays(args[0]) : new double[0, 0];
+            var data = args.Length >= 2 && File.Exists(args[0]) ? CSV_RW.CsvToMultiArrays(args[0]) : new double[0, 0];
             int cycles = data.GetLength(0), wells = data.GetLength(1);
             var concentrations = new double[args.Length > 2 ? args.Length - 2 : 0];
             bool valid = cycles > 0 && concentrations.Length == wells

@@ -28,8 +28,7 @@ namespace PellaRa.LineGene.Algorithms.Commons
         /// <returns></returns>
         private DyeCrosstalkInfo GetDyeCrosstalkInfo(DyeCoe dyeCoe)
         {
-            // Built lazily from the first experiment seen; later calls reuse it even if a
-            // different experiment is passed.
+            // Built lazily once per calibration run, because _Calibrate resets it.
             if (_crosstalkGains == null)
                 _crosstalkGains = new CrosstalkGains(exper.Calibration.Crosstalk.Gains);
 
@@ -64,6 +63,7 @@ namespace PellaRa.LineGene.Algorithms.Commons
         public void _Calibrate(IEnumerable<RawFlrData> flrs, Experiment exper, bool canLaping)
         {
             _crosstalkDyes = new Dictionary<string, DyeCrosstalkInfo>();
+            _crosstalkGains = null;
             this.exper = exper;
             var caliSetting = exper.Calibration.Crosstalk;
 

@@ -18,10 +18,9 @@ namespace PellaRa.LineGene.Algorithms.Commons
         {
             for (int wellIndex = 0; wellIndex < exper.GetWellCount(); ++wellIndex)
             {
-                // The first well with a proportion below 0.1 stops the loop, so it and every later
-                // well keep their raw values.
+                // A well with a proportion below 0.1 keeps its raw values.
                 var proportion = exper.Calibration.FlrProportion.Proportions[wellIndex];
-                if (proportion < 0.1) break;
+                if (proportion < 0.1) continue;
                 foreach (RawFlrData flr in flrs)
                 {
                     for (byte channel = 0; channel < exper.GetValidChannelCount(); ++channel)

@@ -78,8 +78,9 @@ namespace PellaRa.LineGene.Algorithms.Commons
                 if (finalRefIntensity < abnormalCt)
                     continue;
 
+                // Each channel is corrected once, even when several assays use its dye.
                 List<Dye> assayDyes = well.Tasks.
-                        SelectMany(task => task.Assays.Select(assay => assay.Dye)).ToList();
+                        SelectMany(task => task.Assays.Select(assay => assay.Dye)).DistinctBy(x => x.Channel).ToList();
                 if (assayDyes.Any(x => x.Channel == refChannelIndex+1))
                     continue;
 

@@ -264,7 +264,8 @@ namespace PellaRa.LineGene.Algorithms.Commons
 
         /// <summary>
         /// Returns the indices, offset by nStart, where the slice changes sign, keeping the sample
-        /// nearer to zero. Consecutive duplicate indices are dropped.
+        /// nearer to zero. Consecutive duplicate indices are dropped; no crossing gives an empty
+        /// array.
         /// </summary>
         public int[] ZeroXing(float[] z, int nStart, int nEnd)
         {
@@ -348,6 +349,10 @@ namespace PellaRa.LineGene.Algorithms.Commons
                 }
             }
             // 过滤得到最终交点
+            if (q == 0)
+            {
+                return new int[0];
+            }
             int[] xArray = VCopy(zeroAll, 0, q - 1);
             int[] xFinal = ZerosI1(xArray.Length);
             xFinal[0] = xArray[0];

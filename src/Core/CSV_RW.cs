@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.IO;
@@ -23,8 +24,8 @@ namespace PellaRa.LineGene.Algorithms.Core
         }
 
         /// <summary>
-        /// Every cell must convert to double; a non-numeric cell throws a FormatException. An empty
-        /// table gives a 0 by 0 array.
+        /// Every cell must convert to double, read with a dot as the decimal separator; a
+        /// non-numeric cell throws a FormatException. An empty table gives a 0 by 0 array.
         /// </summary>
         public static double[,] DataTableToArrays(DataTable dt)
         {
@@ -35,7 +36,7 @@ namespace PellaRa.LineGene.Algorithms.Core
             for (int i = 0; i < nRows; i++)
                 for (int j = 0; j < nCols; j++)
                 {
-                    arrs[i, j] = Convert.ToDouble(dt.Rows[i][j]);
+                    arrs[i, j] = Convert.ToDouble(dt.Rows[i][j], CultureInfo.InvariantCulture);
                 }
 
             return arrs;
@@ -45,8 +46,8 @@ namespace PellaRa.LineGene.Algorithms.Core
         {
             DataTable dt = new DataTable();
 
-            // Columns are string-typed, so each double is stored through its ToString form and
-            // written to CSV in that form.
+            // Columns are string-typed, so each double is stored through its ToString form, with a
+            // dot as the decimal separator whatever the culture, and written to CSV in that form.
             for (int i = 0; i < Arrays.GetLength(1); i++)
                 dt.Columns.Add("col" + i.ToString(), typeof(string));
 
@@ -56,7 +57,7 @@ namespace PellaRa.LineGene.Algorithms.Core
 
                 for (int c = 0; c < Arrays.GetLength(1); c++)
                 {
-                    dr[c] = Arrays[r, c];
+                    dr[c] = Arrays[r, c].ToString(CultureInfo.InvariantCulture);
                 }
 
                 dt.Rows.Add(dr);
@@ -130,9 +131,8 @@ namespace PellaRa.LineGene.Algorithms.Core
             int i = 0;
             try
             {
-                // The writer is closed only on the success path, so an exception during writing
-                // leaves the file handle open until finalization.
-                StreamWriter sw = new StreamWriter(new FileStream(path, System.IO.FileMode.CreateNew), Encoding.GetEncoding("GB2312"));
+                // The writer is also closed when writing throws.
+                using StreamWriter sw = new StreamWriter(new FileStream(path, System.IO.FileMode.CreateNew), Encoding.GetEncoding("GB2312"));
 
                 for (i = 0; i <= dt.Columns.Count - 1; i++)
                 {
@@ -169,8 +169,7 @@ namespace PellaRa.LineGene.Algorithms.Core
 
         /// <summary>
         /// Fills the caller's table from the file. With header "T" or "t" the first line is
-        /// skipped. Any error is only written to the console, so the caller gets a partly filled or
-        /// empty table.
+        /// skipped. Any error is written to the console and thrown again.
         /// </summary>
         public static void _CsvToDatatable(DataTable mycsvdt, string filepath, string header = "T")
         {
@@ -179,7 +178,7 @@ namespace PellaRa.LineGene.Algorithms.Core
             {
                 int k = 0;
                 bool b = true;
-                StreamReader reader = new StreamReader(cvsfilepath, Encoding.UTF8);
+                using StreamReader reader = new StreamReader(cvsfilepath, Encoding.UTF8);
                 string line;
                 if (header.ToLower() == "t")
                 {
@@ -213,12 +212,12 @@ namespace PellaRa.LineGene.Algorithms.Core
             catch (System.Exception ex)
             {
                 Console.WriteLine("Error:{0}", ex.Message);
+                throw;
             }
         }
 
         /// <summary>
-        /// Because read errors are swallowed, a missing file gives an empty array rather than an
-        /// exception.
+        /// A missing file, or a line with fewer fields than the first, throws.
         /// </summary>
         public static double[,] CsvToMultiArrays(string filepath, string header = "T")
         {

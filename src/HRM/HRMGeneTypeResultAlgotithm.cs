@@ -44,9 +44,9 @@ namespace PellaRa.LineGene.Algorithms.HRM
                         try
                         {
                             // Takes the first well on the plate whose task for this assay has the
-                            // type. This throws when assayTask is null or a well lacks that assay,
-                            // and the catch below handles it.
-                            Well wells = exper.Plate.Wells.Where(x => x.Tasks.Count > 0 && x.Tasks.FindAssayTask(assayTask.Assay).TaskType == tasktype[j]).FirstOrDefault();
+                            // type; wells without that assay are passed over. This throws when
+                            // assayTask is null, and the catch below handles it.
+                            Well wells = exper.Plate.Wells.Where(x => x.Tasks.Count > 0 && x.Tasks.FindAssayTask(assayTask.Assay)?.TaskType == tasktype[j]).FirstOrDefault();
 
                             if (wells != null)
                             {

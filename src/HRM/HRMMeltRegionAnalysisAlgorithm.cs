@@ -162,11 +162,10 @@ namespace PellaRa.LineGene.Algorithms.HRM
                         if (leftPeakTemp != 0)
                         {
                             //Find the left peak continous point
-                            for (int m = 0; m < meltRawData.Count(); ++m)
+                            for (int m = 0; m < meltRawData.Count() - 1; ++m)
                             {
                                 // The search locates the raw-data interval holding the peak. The
-                                // raw data index is assumed to match the derivative index, and m +
-                                // 1 overruns on the last record.
+                                // raw data index is assumed to match the derivative index.
                                 if ((leftPeakTemp >= meltRawData[m].Temp) && (leftPeakTemp <= meltRawData[m + 1].Temp))
                                 {
                                     //Start from the peak temperature and compare the previous 7 points
@@ -280,6 +279,10 @@ namespace PellaRa.LineGene.Algorithms.HRM
             {
                 rightMax = meltRawData.IndexOf(rights.FirstOrDefault());
             }
+            // A boundary closer than five points to either end is moved in, so that the region
+            // around it fits inside the raw data.
+            leftMax = Math.Max(leftMax, -REGION_ADJUST_START);
+            rightMax = Math.Min(rightMax, meltRawData.Count() - 1 + REGION_ADJUST_START);
             //start
             if ((leftMax >= 0 && (leftMax + REGION_ADJUST_START) >= 0) && ((leftMax + REGION_ADJUST_END) <= meltRawData.Count() - 1))
             {

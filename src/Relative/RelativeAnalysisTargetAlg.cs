@@ -46,9 +46,13 @@ namespace PellaRa.LineGene.Algorithms.Relative
 
             double[] hkgRqValue = null;
             {
-                // This throws a NullReferenceException if no sample is marked as the reference
-                // sample.
+                // Without a reference sample (none set, or dropped for lack of data) this target
+                // gets no results.
                 var cmpsample = target.AnaysisSamples.FirstOrDefault(x => x.IsStandardComparison);
+                if (cmpsample == null)
+                {
+                    return;
+                }
                 var cmp_goi = cmpsample.Datas.FirstOrDefault(x => x.Assay == target.GoiAssay);
 
                 // Every assay other than the GOI is treated as a reference gene.

@@ -86,7 +86,7 @@ namespace PellaRa.LineGene.Algorithms.Snp
                 {
                     basicYValue = cycle_count + 1;
                     //阴性的最大荧光值大于阈值.0
-                    if (basicXValue <= cycle_count)
+                    if (maxXValue <= cycle_count)
                     {
                         basicXValue = cycle_count + 1;
                     }
@@ -99,8 +99,8 @@ namespace PellaRa.LineGene.Algorithms.Snp
 
 
             // Manual wells are skipped only when manual calls are kept; otherwise they are
-            // recomputed. The four checks are independent, and a later match overwrites an earlier
-            // one.
+            // recomputed. The four checks are independent and cover every point, and a later match
+            // overwrites an earlier one.
             int firstVal = 0;
             int secondVal = 0;
             foreach (var result in target.SnpResult.WdResults)
@@ -131,7 +131,7 @@ namespace PellaRa.LineGene.Algorithms.Snp
                     p = new Point(firstVal, secondVal);
                 }
                 //介于左上方
-                if (p.X > axis_x_location && p.Y > axis_y_location)
+                if (p.X >= axis_x_location && p.Y >= axis_y_location)
                 {
                     result.Genotype = SnpGenotype.NoDetected;
                 }

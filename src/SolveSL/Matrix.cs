@@ -813,7 +813,12 @@ namespace SolveSL
             {
                 throw new System.Exception("矩阵行列不相等，无法求行列式");
             }
-            if (r == 1)
+            if (r == 0)
+            {
+                // The empty minor of a 1 by 1 matrix, as the adjugate takes it, has determinant 1.
+                sum = 1;
+            }
+            else if (r == 1)
             {
                 sum = m[0, 0];
             }
@@ -942,8 +947,8 @@ namespace SolveSL
             // The input array is sorted in place, so the caller's order is lost.
             Array.Sort(m);
             // Index is floor(length * per), e.g. length 10 and per 0.25 gives index 2; per of 1
-            // gives an index equal to the length and throws.
-            return m[Convert.ToInt32(Math.Floor((double)(m.Length) * per))];
+            // gives the last element.
+            return m[Math.Min(m.Length - 1, Convert.ToInt32(Math.Floor((double)(m.Length) * per)))];
         }
     }
 }

@@ -251,14 +251,20 @@ namespace LineGene.Algorithms.Tests
         [InlineData(false)]
         public void WellScaleIsNormalisedOut(bool passiveReference)
         {
-            // Well 1 gets half the light of well 0 in every channel; ROX (channel 3) is in no assay.
-            var exper = new Experiment(2);
-            var detector = TestExperiments.AddDetector(exper, "D", new Dye("FAM", 1));
+            // Well 2 gets half the light of well 1 in every channel; ROX (channel 3) is in no assay.
+            // Both wells also hold a second detector on FAM; well 0 is empty, its proportion unusable.
+            var exper = new Experiment(3);
+            var fam = new Dye("FAM", 1);
+            var detector = TestExperiments.AddDetector(exper, "D", fam);
+            var second = TestExperiments.AddDetector(exper, "E", fam);
             exper.Dye_Collection.Add(new Dye("ROX", 3));
-            TestExperiments.AddTask(exper, 0, detector, AssayTaskType.Unknown);
-            TestExperiments.AddTask(exper, 1, detector, AssayTaskType.Unknown);
+            for (int w = 1; w < 3; w++)
+            {
+                TestExperiments.AddTask(exper, w, detector, AssayTaskType.Unknown);
+                TestExperiments.AddTask(exper, w, second, AssayTaskType.Unknown);
+            }
             TestExperiments.AddCycling(exper, 40, (ch, w, c) =>
-                (w == 0 ? 1 : 0.5) * ((ch == 2 ? 2000 : TestExperiments.Amplification(c, 26)) + TestExperiments.Noise(ch * 4099 + w * 41 + c, NoiseAmplitude)));
+                (w == 1 ? 1 : 0.5) * ((ch == 2 ? 2000 : TestExperiments.Amplification(c, 26)) + TestExperiments.Noise(ch * 4099 + w * 41 + c, NoiseAmplitude)));
             if (passiveReference)
             {
                 exper.Experiment_Property.PassiveReferenceDyeName = "ROX";
@@ -266,11 +272,11 @@ namespace LineGene.Algorithms.Tests
             else
             {
                 exper.Calibration.FlrProportionEnabled = true;
-                exper.Calibration.FlrProportion.Proportions = new[] { 1, 0.5 };
+                exper.Calibration.FlrProportion.Proportions = new[] { 0.05, 1, 0.5 };
             }
             Analyse(exper, "Default");
 
-            Assert.InRange(Ct(exper, 1) - Ct(exper, 0), -0.4, 0.4);
+            Assert.InRange(Ct(exper, 2) - Ct(exper, 1), -0.4, 0.4);
         }
 
         [Fact]

@@ -144,6 +144,30 @@ namespace LineGene.Algorithms.Tests
             Assert.Contains(hrm[0].DifferenceData, d => Math.Abs(d) > 10);
         }
 
+        /// <summary>
+        /// Well 0 holds only detector E, with no melt peak; the templates of detector D follow it.
+        /// </summary>
+        [Fact]
+        public void HrmTemplatesFollowAWellWithoutTheAssayAndPeaklessRegionsFitTheData()
+        {
+            var tasks = new[] { AssayTaskType.Unknown, AssayTaskType.HOMO_WT, AssayTaskType.HOMO_MUT, AssayTaskType.HETE };
+            double[][] tms = { new double[0], new[] { 80.0 }, new[] { 81.0 }, new[] { 78.5, 80.0, 81.0 } };
+            var exper = MeltExperiment(ExperimentType.HRM, new[] { new Dye("FAM", 1) }, tasks,
+                (ch, well, t) => well == 0 ? 300 : TestExperiments.Melt(t, tms[well]));
+            exper.Plate.Wells[0].Tasks.Clear();
+            TestExperiments.AddTask(exper, 0, TestExperiments.AddDetector(exper, "E", exper.Dye_Collection[0]), AssayTaskType.Unknown);
+            var setting = exper.Analysis.Setting;
+            AnalysisSettingHelper.PrepareMeltDetectorSettings(setting.MeltSetting.AssaySettings, exper);
+            AnalysisSettingHelper.PrepareHrmDetectorSettings(setting.HRMSetting.HRMAssaySettings, exper);
+
+            Analyse(exper);
+
+            var hrm = exper.Analysis.Result.HRMResult.AssayResults.Single(x => x.DetectorName == "D").HRMWcResults;
+            Assert.Equal(new[] { SnpGenotype.HOMO_WT, SnpGenotype.HOMO_MUT, SnpGenotype.HETE }, hrm.Select(x => x.Genotype));
+            var region = setting.HRMSetting.HRMAssaySettings.Single(x => x.DetectorName == "E");
+            Assert.Equal((65.0, 95.0), (region.PreMeltStart, region.PostMeltStop));
+        }
+
         [Fact]
         public void SnpMeltAnalysisListsTheDetectorWellsAndKeepsManualCalls()
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using PellaRa.LineGene.Algorithms;
@@ -22,8 +23,11 @@ namespace LineGene.Algorithms.Tests
         public void CsvTablesAreWrittenAndReadBack()
         {
             var dir = Directory.CreateTempSubdirectory().FullName;
+            var culture = CultureInfo.CurrentCulture;
             try
             {
+                // A culture with a decimal comma still writes and reads a dot.
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
                 var table = Path.Combine(dir, "table.csv");
                 CSV_RW.ListArraysExportToCsv(new List<double[]> { new[] { 1.5, 2, 3 }, new[] { -4, 5.25, 6 } }, table);
                 // Writing again replaces the file.
@@ -34,10 +38,12 @@ namespace LineGene.Algorithms.Tests
                 Assert.Equal("Column1,Column2", File.ReadLines(table).First());
                 Assert.Equal(new double[,] { { 1.5, -4 }, { 2, 5.25 }, { 3, 6 } }, CSV_RW.CsvToMultiArrays(table));
                 Assert.Equal(new[] { 0.1, 0.2, 0.3 }, CSV_RW.CsvToArray(column));
-                Assert.Equal(new double[0, 0], CSV_RW.CsvToMultiArrays(Path.Combine(dir, "missing.csv")));
+                Assert.Equal("1.5,-4", File.ReadLines(table).ElementAt(1));
+                Assert.Throws<FileNotFoundException>(() => CSV_RW.CsvToMultiArrays(Path.Combine(dir, "missing.csv")));
             }
             finally
             {
+                CultureInfo.CurrentCulture = culture;
                 Directory.Delete(dir, true);
             }
         }
@@ -75,6 +81,7 @@ namespace LineGene.Algorithms.Tests
             Assert.All(Matrix.MatrixToArray(Matrix.MatrixMultiply(negative, negativeNull)), x => Assert.Equal(0, x, 10));
 
             Assert.Equal(3, Matrix.Quantile(new[] { 9, 1, 8, 2, 7, 3, 6, 4, 5, 10 }, 0.25));
+            Assert.Equal(10, Matrix.Quantile(new[] { 9, 1, 8, 2, 7, 3, 6, 4, 5, 10 }, 1));
         }
 
         [Fact]
@@ -87,6 +94,7 @@ namespace LineGene.Algorithms.Tests
             Assert.All(calc.fir1D(new float[] { 1, 2, 1 }, constant), x => Assert.Equal(5f, x, 4));
             var wave = Enumerable.Range(0, 40).Select(x => (float)Math.Sin((x + 0.5) * Math.PI / 10)).ToArray();
             Assert.Equal(new[] { 9, 19, 29 }, calc.ZeroXing(wave, 0, 39));
+            Assert.Empty(calc.ZeroXing(constant, 0, 11));
             Assert.Equal(2, calc.GetIndex(new float[] { 1, 4, 9, 16 }, 8));
 
             var beautified = NumericsMethods.QuanBeautify(new double[] { -2, -1, 0, 3, 8 }, false);

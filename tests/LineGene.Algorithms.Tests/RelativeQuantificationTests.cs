@@ -103,8 +103,12 @@ namespace LineGene.Algorithms.Tests
                 study.RqResult.SdResults.Select(x => (x.SampleId, x.Avg, x.Min, x.Max, x.DeltaCtMean, x.NormalizedQuantityMean)));
         }
 
+        /// <summary>
+        /// Without Ct results the reference sample is dropped: no results. A confidence level
+        /// outside the list throws.
+        /// </summary>
         [Fact]
-        public void ConfidenceLevelNotInTheListThrows()
+        public void ReferenceSampleWithoutDataGivesNoResultsAndAConfidenceLevelNotInTheListThrows()
         {
             var plate = new Experiment(1);
             TestExperiments.AddTask(plate, 0, TestExperiments.AddDetector(plate, "GOI", new Dye("FAM", 1)), AssayTaskType.Unknown, 0, "Ctrl");
@@ -113,6 +117,10 @@ namespace LineGene.Algorithms.Tests
             study.MergedExperiment.Wells.AddRange(plate.Plate.Wells);
             study.RqSetting.EndogenousControls.Add("HKG");
             study.RqSetting.ReferenceSampleId = "Ctrl";
+            study.RqSetting.ConfidenceLevel = 95;
+            new RelativeAnalysisAlgorithm().Execute(new RqAnalysisContext(study));
+            Assert.Empty(study.RqResult.SdResults);
+
             study.RqSetting.ConfidenceLevel = 98;
 
             var error = Assert.ThrowsAny<Exception>(() => new RelativeAnalysisAlgorithm().Execute(new RqAnalysisContext(study)));

@@ -52,11 +52,11 @@ namespace LineGene.Algorithms.Tests
 
             var units = RunUnitExtender.Extend(program);
 
-            Assert.Equal(new double[] { 95, 60, 70, 95, 60, 71, 70, 69, 68, 67, 66, 65, 64, 63, 62, 62, 4 }, units.Select(x => x.TargetTemp));
+            Assert.Equal(new double[] { 95, 60, 70, 95, 60, 71, 71, 70, 69, 68, 67, 66, 65, 64, 63, 62, 4 }, units.Select(x => x.TargetTemp));
             Assert.Equal(10, units.Count(x => x.IsMelting));
             Assert.True(units.Last().IsInfinite);
             Assert.Equal(38, units[0].RampSeconds);
-            // Cycling: 58 + 50.5 + 23 + 35.5 + 50.5 + 23.5, melt: 9 * 8.5 + 8; the infinite hold is left out.
+            // Cycling: 58 + 50.5 + 23 + 35.5 + 50.5 + 23.5, melt: 8 + 9 * 8.5; the infinite hold is left out.
             Assert.Equal(325, RunUnitExtender.GetTotalRunSeconds(units, 2, new RunUnitInfo { TargetTemp = 25 }));
             // Three channels need 16.5 s of scanning: each 5 s melt hold (+10 s) gets 1.5 s more.
             Assert.Equal(340, RunUnitExtender.GetTotalRunSeconds(units, 3, new RunUnitInfo { TargetTemp = 25 }));

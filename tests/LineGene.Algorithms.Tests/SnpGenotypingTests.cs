@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using PellaRa.LineGene.Algorithms;
 using PellaRa.LineGene.Models;
@@ -65,6 +66,22 @@ namespace LineGene.Algorithms.Tests
 
             Assert.Equal(Expected, Calls(exper));
             Assert.All(exper.Analysis.Result.SnpResult.WdResults, x => Assert.Equal("SNP1", x.DetectorName));
+        }
+
+        /// <summary>
+        /// The X threshold line moved onto well 0's X Ct (it has no Y Ct): the well counts as past
+        /// the line, so it gets no call.
+        /// </summary>
+        [Fact]
+        public void CtOnTheThresholdLineCountsAsPastIt()
+        {
+            var exper = Analyse(SnpAnalysisDataKind.Ct, false);
+            var well = exper.Analysis.Result.SnpResult.WdResults.Single(x => x.WellIndex == 0);
+            exper.Analysis.Setting.SnpSetting.DetectorSettings[0].XCtThreshold = Math.Round(well.Data[0]);
+
+            AlgorithmManager.Analysis.GetAlgorithm(AnalysisReason.SnpSettingChanged).Execute(exper);
+
+            Assert.Equal(SnpGenotype.NoDetected, Calls(exper)[0]);
         }
 
         /// <summary>
