@@ -42,7 +42,6 @@ namespace PellaRa.LineGene.Algorithms
                 && x.TaskType == AssayTaskType.Standard
                 && x.KnownConcentration > 0).ToArray();
 
-                var cfg = detector.StdCurveResult;
                 foreach (var idx in wells)
                 {
                     var setting = detector.CtSetting.WellSettings.Find(idx.WellIndex);

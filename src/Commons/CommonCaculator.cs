@@ -146,8 +146,7 @@ namespace PellaRa.LineGene.Algorithms.Commons
         {
             int nRows = inData.Length;
             int nColumns = inData[0].Length;
-            int[][] outData = new int[nRows][];
-            outData = ZerosI2(nRows, nColumns);
+            int[][] outData = ZerosI2(nRows, nColumns);
             for (int r = 0; r < nRows; r++)
             {
                 for (int c = 0; c < nColumns; c++)

@@ -173,7 +173,7 @@ namespace PellaRa.LineGene.Algorithms.Commons
                     }
                     wellIndex++;
                 }
-                var fluData = new double[cycleCount, wdNum];
+                double[,] fluData;
                 // fluData is indexed [cycle, well], unlike the per-well flattened input.
                 ctArray = PellaRaAlg.LinearBatchCalculateCt(ref fitResult, target.CtSetting.Threshold, data, wdNum, cycleCount, out fluData);
                 wellIndex = 0;

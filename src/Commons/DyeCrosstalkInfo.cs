@@ -55,7 +55,7 @@ namespace PellaRa.LineGene.Algorithms.Commons
             // range.
             if (temp == 60)
             {
-                return (double)SrcCoe.Intensities[channelIndex];
+                return SrcCoe.Intensities[channelIndex];
             }
             else if (temp >= SrcCoe.StartTemp && temp < SrcCoe.StartTemp + SrcCoe.MeltIntensities[0].Length)
             {

@@ -119,10 +119,9 @@ namespace PellaRa.LineGene.Algorithms.Core
         public static void MultiExportToCsv(double[,] Arrays, string strFileName)
         {
             DataTable dt = ArraysToDataTable(Arrays);
-            string path = strFileName;
-            if (File.Exists(path))
+            if (File.Exists(strFileName))
             {
-                File.Delete(path);
+                File.Delete(strFileName);
             }
 
             StringBuilder sb = new StringBuilder();
@@ -132,7 +131,7 @@ namespace PellaRa.LineGene.Algorithms.Core
             try
             {
                 // The writer is also closed when writing throws.
-                using StreamWriter sw = new StreamWriter(new FileStream(path, System.IO.FileMode.CreateNew), Encoding.GetEncoding("GB2312"));
+                using StreamWriter sw = new StreamWriter(new FileStream(strFileName, System.IO.FileMode.CreateNew), Encoding.GetEncoding("GB2312"));
 
                 for (i = 0; i <= dt.Columns.Count - 1; i++)
                 {
@@ -173,12 +172,11 @@ namespace PellaRa.LineGene.Algorithms.Core
         /// </summary>
         public static void _CsvToDatatable(DataTable mycsvdt, string filepath, string header = "T")
         {
-            string cvsfilepath = filepath;
             try
             {
-                int k = 0;
-                bool b = true;
-                using StreamReader reader = new StreamReader(cvsfilepath, Encoding.UTF8);
+                int columnCount = 0;
+                bool isFirstLine = true;
+                using StreamReader reader = new StreamReader(filepath, Encoding.UTF8);
                 string line;
                 if (header.ToLower() == "t")
                 {
@@ -187,12 +185,12 @@ namespace PellaRa.LineGene.Algorithms.Core
                 while ((line = reader.ReadLine()) != null)
                 {
                     string[] item = line.Split(',');
-                    if (b)
+                    if (isFirstLine)
                     {
-                        b = false;
+                        isFirstLine = false;
                         // The column count is fixed by the first data line. A later line with
                         // fewer fields throws and ends the read; extra fields are dropped.
-                        k = item.Length;
+                        columnCount = item.Length;
                         int s = 0;
                         for (int i = 0; i < item.Length; i++)
                         {
@@ -202,7 +200,7 @@ namespace PellaRa.LineGene.Algorithms.Core
                         }
                     }
                     DataRow row = mycsvdt.NewRow();
-                    for (int j = 0; j < k; j++)
+                    for (int j = 0; j < columnCount; j++)
                     {
                         row[j] = item[j];
                     }

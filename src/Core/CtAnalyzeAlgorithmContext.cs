@@ -152,7 +152,7 @@ namespace PellaRa.LineGene.Algorithms.Core
                 foreach (var well in CurrentTarget.Wells)
                 {
                     CurrentTarget.QuanIntensities.Add(well.WellIndex,
-                        _calibratedData.Select(x => x.Intensities[(int)channelIndex][well.WellIndex]).ToArray());
+                        _calibratedData.Select(x => x.Intensities[channelIndex][well.WellIndex]).ToArray());
                 }
             }
 

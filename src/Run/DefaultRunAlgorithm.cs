@@ -17,7 +17,7 @@ namespace PellaRa.LineGene.Algorithms.Run
 
             var fluorescences = new double[wellCount];
 
-            var flrs = new double[(int)AppConsts.RawFlrCount];
+            var flrs = new double[AppConsts.RawFlrCount];
             for (int idx = 0; idx < wellCount; idx++)
             {
                 var offset = idx * AppConsts.RawFlrCount;
@@ -30,7 +30,7 @@ namespace PellaRa.LineGene.Algorithms.Run
                 // parts. For example, 3 and 2500 give 32500. The fitting step is skipped.
                 if (AppConsts.InstrumentVersion == 4)
                 {
-                    fluorescences[idx] = (double)flrs[0] * 10000 + flrs[1];
+                    fluorescences[idx] = flrs[0] * 10000 + flrs[1];
                 }
                 else
                 {

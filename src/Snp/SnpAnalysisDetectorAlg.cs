@@ -57,13 +57,13 @@ namespace PellaRa.LineGene.Algorithms.Snp
             {
                 if (cycle_count <= 35)
                 {
-                    exper.Analysis.Setting.SnpSetting.DetectorSettings[0].XCtThreshold = (double)(32);
-                    exper.Analysis.Setting.SnpSetting.DetectorSettings[0].YCtThreshold = (double)(32);
+                    exper.Analysis.Setting.SnpSetting.DetectorSettings[0].XCtThreshold = 32;
+                    exper.Analysis.Setting.SnpSetting.DetectorSettings[0].YCtThreshold = 32;
                 }
                 else
                 {
-                    exper.Analysis.Setting.SnpSetting.DetectorSettings[0].XCtThreshold = (double)(cycle_count - 3);
-                    exper.Analysis.Setting.SnpSetting.DetectorSettings[0].YCtThreshold = (double)(cycle_count - 3);
+                    exper.Analysis.Setting.SnpSetting.DetectorSettings[0].XCtThreshold = cycle_count - 3;
+                    exper.Analysis.Setting.SnpSetting.DetectorSettings[0].YCtThreshold = cycle_count - 3;
                 }
             }
             {

@@ -242,8 +242,7 @@ namespace SolveSL
             {
                 for (int j = 0; j < c; j++)
                 {
-                    double d = lhs[i, j] + rhs[i, j];
-                    m[i, j] = d;
+                    m[i, j] = lhs[i, j] + rhs[i, j];
                 }
             }
             return m;
@@ -374,9 +373,7 @@ namespace SolveSL
         /// <param name="seed"></param>
         public Matrix(int Row, int Col, double minValue, double maxValue, int seed)
         {
-            int nrow = Row;
-            int ncol = Col;
-            m_data = new double[nrow, ncol];
+            m_data = new double[Row, Col];
 
             Random rm = new Random(seed);
             for (int i = 0; i < Row; i++)
@@ -579,12 +576,11 @@ namespace SolveSL
                 }
                 cc[i] = cc_sum;
             }
-            int nothing;
             // Pivot tolerance scales machine epsilon by the larger dimension and the largest row
             // sum of absolute values, so a pivot column whose remaining entries are all at or below
             // it is treated as zero. Example: 3x4 with largest row sum 10 gives 4 * 2.2204e-16 * 10,
             // about 8.9e-15.
-            double tol = Math.Max(rows, cols) * 2.2204e-16 * Matrix.ArrayMax(cc, out nothing);
+            double tol = Math.Max(rows, cols) * 2.2204e-16 * Matrix.ArrayMax(cc, out _);
             int i1 = 0;
             int j1 = 0;
             jb = new System.Collections.Generic.List<int>();
@@ -948,7 +944,7 @@ namespace SolveSL
             Array.Sort(m);
             // Index is floor(length * per), e.g. length 10 and per 0.25 gives index 2; per of 1
             // gives the last element.
-            return m[Math.Min(m.Length - 1, Convert.ToInt32(Math.Floor((double)(m.Length) * per)))];
+            return m[Math.Min(m.Length - 1, Convert.ToInt32(Math.Floor(m.Length * per)))];
         }
     }
 }
