@@ -27,27 +27,26 @@ namespace PellaRa.LineGene.Algorithms.Snp
         /// </summary>
         private void ExecuteByCt(ISnpAnalyzedTarget target, Experiment exper)
         {
-            int basicYValue = 0;
             int basicXValue = 0;
-            int maxXValue = 0;
+            int basicYValue = 0;
+            int maxYValue = 0;
             int axis_x_location = 0;
             int axis_y_location = 0;
             
             //竖线.
             foreach (var result in target.SnpResult.WdResults)
             {
-                // Despite the name, maxXValue is the largest Y-channel Ct, Data[1].
-                if (result.Data[1] > maxXValue)
+                if (result.Data[1] > maxYValue)
                 {
-                    maxXValue = Convert.ToInt32(result.Data[1]);
+                    maxYValue = Convert.ToInt32(result.Data[1]);
                 }
             }
             int cycle_count = 0;
-            foreach (var stag in exper.Run_Program.Stages)
+            foreach (var stage in exper.Run_Program.Stages)
             {
-                if (stag.CycleCount > cycle_count && stag.StageType == RunStageType.Normal)
+                if (stage.CycleCount > cycle_count && stage.StageType == RunStageType.Normal)
                 {
-                    cycle_count = stag.CycleCount;
+                    cycle_count = stage.CycleCount;
                 }
             }
             // The thresholds of the first detector setting are used for every detector. When both
@@ -72,27 +71,27 @@ namespace PellaRa.LineGene.Algorithms.Snp
                 //没有满足条件.
                 if (exper.RuntimeInfo.CycleCount <= 32)
                 {
-                    basicYValue = 33;
-                    if (maxXValue <= 32)
+                    basicXValue = 33;
+                    if (maxYValue <= 32)
                     {
-                        basicXValue = 33;
+                        basicYValue = 33;
                     }
                     else
                     {
-                        basicXValue = maxXValue + 1;
+                        basicYValue = maxYValue + 1;
                     }
                 }
                 else
                 {
-                    basicYValue = cycle_count + 1;
+                    basicXValue = cycle_count + 1;
                     //阴性的最大荧光值大于阈值.0
-                    if (maxXValue <= cycle_count)
+                    if (maxYValue <= cycle_count)
                     {
-                        basicXValue = cycle_count + 1;
+                        basicYValue = cycle_count + 1;
                     }
                     else
                     {
-                        basicXValue = maxXValue + 1;
+                        basicYValue = maxYValue + 1;
                     }
                 }
             }
@@ -116,15 +115,15 @@ namespace PellaRa.LineGene.Algorithms.Snp
                 if (firstVal == 0 && secondVal == 0)
                 {
                     //为空值最左下角.
-                    p = new Point(basicYValue, basicXValue);
+                    p = new Point(basicXValue, basicYValue);
                 }
                 else if (firstVal == 0 && secondVal != 0)
                 {
-                    p = new Point(basicYValue, secondVal);
+                    p = new Point(basicXValue, secondVal);
                 }
                 else if (firstVal != 0 && secondVal == 0)
                 {
-                    p = new Point(firstVal, basicXValue);
+                    p = new Point(firstVal, basicYValue);
                 }
                 else
                 {
