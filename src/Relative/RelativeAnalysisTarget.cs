@@ -75,7 +75,7 @@ namespace PellaRa.LineGene.Algorithms.Relative
 
         private IEnumerable<RelativeAnaysisSample> PrepareAnaysisSamples()
         {
-            var wdResults = new List<RelativeAnaysisSample>();
+            var samples = new List<RelativeAnaysisSample>();
 
             var ctwcResults = GetWcResultEx();
 
@@ -97,7 +97,7 @@ namespace PellaRa.LineGene.Algorithms.Relative
                     {
                         datas.Add(new RelativeAssayData(group.Key, group.Select(x => x.WcResult).ToArray()));
                     }
-                    wdResults.Add(new RelativeAnaysisSample(refSampleId, datas.ToArray(), true));
+                    samples.Add(new RelativeAnaysisSample(refSampleId, datas.ToArray(), true));
                 }
             }
             //其他样品
@@ -106,18 +106,18 @@ namespace PellaRa.LineGene.Algorithms.Relative
             {
                 // Each remaining sample ID becomes one non-reference sample, with one data entry
                 // per assay it has.
-                foreach (var wellResult in ctwcResults.GroupBy(x => x.Well.SampleId).ToList())
+                foreach (var sampleGroup in ctwcResults.GroupBy(x => x.Well.SampleId).ToList())
                 {
                     var datas = new List<RelativeAssayData>();
-                    foreach (var detectorResult in wellResult.GroupBy(x => x.Assay))
+                    foreach (var assayGroup in sampleGroup.GroupBy(x => x.Assay))
                     {
-                        datas.Add(new RelativeAssayData(detectorResult.Key, detectorResult.Select(x => x.WcResult).ToArray()));
+                        datas.Add(new RelativeAssayData(assayGroup.Key, assayGroup.Select(x => x.WcResult).ToArray()));
                     }
-                    wdResults.Add(new RelativeAnaysisSample(wellResult.Key, datas.ToArray(), false));
+                    samples.Add(new RelativeAnaysisSample(sampleGroup.Key, datas.ToArray(), false));
                 }
             }
 
-            return wdResults.ToArray();
+            return samples.ToArray();
         }
 
         private List<CtWcResultEx> GetWcResultEx()

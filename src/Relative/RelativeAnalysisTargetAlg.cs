@@ -44,7 +44,7 @@ namespace PellaRa.LineGene.Algorithms.Relative
                 }
             }
 
-            double[] hkgRqValue = null;
+            double[] cmpSdValue = null;
             {
                 // Without a reference sample (none set, or dropped for lack of data) this target
                 // gets no results.
@@ -57,7 +57,7 @@ namespace PellaRa.LineGene.Algorithms.Relative
 
                 // Every assay other than the GOI is treated as a reference gene.
                 var cmp_hkgs = cmpsample.Datas.Where(x => x != cmp_goi).ToList();
-                hkgRqValue = CalculateSD(rqSetting, cmp_goi, cmp_hkgs);
+                cmpSdValue = CalculateSD(rqSetting, cmp_goi, cmp_hkgs);
             }
             foreach (var sample in target.AnaysisSamples)
             {
@@ -67,11 +67,11 @@ namespace PellaRa.LineGene.Algorithms.Relative
                 // Samples missing either the GOI or all reference genes produce no result.
                 if (goi != null && hkgs.Count() > 0)
                 {
-                    var goiRqValue = CalculateSD(rqSetting, goi, hkgs);
+                    var sampleSdValue = CalculateSD(rqSetting, goi, hkgs);
 
                     // Only the first element of the reference sample's SD result is passed as the
                     // comparison value.
-                    var rqResult = PellaRaAlg.CalcRqAlg(rqSetting, goiRqValue, hkgRqValue[0]);
+                    var rqResult = PellaRaAlg.CalcRqAlg(rqSetting, sampleSdValue, cmpSdValue[0]);
 
                     var sdresult = new PellaRa.LineGene.Models.RqSdResult(sample.SampleId, target.GoiAssay.Detector.Name)
                     {
@@ -110,31 +110,31 @@ namespace PellaRa.LineGene.Algorithms.Relative
             // Alg 1 takes Ct values, otherwise concentrations are taken.
             var ctAlg = rqSetting.Alg == 1;
 
-            var wellCounts = new List<double>();
-            wellCounts.Add(goi.WcResults.Length);
+            var data = new List<double>();
+            data.Add(goi.WcResults.Length);
             if (ctAlg)
             {
-                wellCounts.AddRange(goi.WcResults.Select(x => x.Ct));
+                data.AddRange(goi.WcResults.Select(x => x.Ct));
             }
             else
             {
-                wellCounts.AddRange(goi.WcResults.Select(x => x.Concentration));
+                data.AddRange(goi.WcResults.Select(x => x.Concentration));
             }
-            wellCounts.Add(hkgs.Count());
+            data.Add(hkgs.Count());
             foreach (var hkg in hkgs)
             {
-                wellCounts.Add(hkg.WcResults.Length);
+                data.Add(hkg.WcResults.Length);
                 if (ctAlg)
                 {
-                    wellCounts.AddRange(hkg.WcResults.Select(x => x.Ct));
+                    data.AddRange(hkg.WcResults.Select(x => x.Ct));
                 }
                 else
                 {
-                    wellCounts.AddRange(hkg.WcResults.Select(x => x.Concentration));
+                    data.AddRange(hkg.WcResults.Select(x => x.Concentration));
                 }
             }
 
-            return PellaRaAlg.CalcSdAlg(rqSetting, wellCounts.ToArray());
+            return PellaRaAlg.CalcSdAlg(rqSetting, data.ToArray());
         }
     }
 }
