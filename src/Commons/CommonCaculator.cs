@@ -274,20 +274,20 @@ namespace PellaRa.LineGene.Algorithms.Commons
             // 数据判断
             int len = sliceArray.Length;
             int[] zeroAll = ZerosI1(len);
-            bool b_true = false; int i;
+            bool hasNonZero = false; int i;
             for (i = 0; i < len; i++)
             {
                 if (sliceArray[i] != 0)
                 {
-                    b_true = true;
+                    hasNonZero = true;
                     break;
                 }
             }
             // 数据斜率
-            bool k = false; // 负斜率
+            bool isPositive = false; // 负斜率
             // The starting sign is taken from the first nonzero sample. If every sample is zero, i
             // equals len here and the access throws.
-            if (sliceArray[i] > 0) k = true;
+            if (sliceArray[i] > 0) isPositive = true;
             // 得到交点
             int q = 0;
             bool b_loop = false;
@@ -304,7 +304,7 @@ namespace PellaRa.LineGene.Algorithms.Commons
                     continue;
                 }
 
-                if (k == true)
+                if (isPositive == true)
                 {
                     if (sliceArray[i] < 0)
                     {
@@ -317,7 +317,7 @@ namespace PellaRa.LineGene.Algorithms.Commons
                             zeroAll[q] = i - 1 + nStart;
                         }
                         q++;
-                        k = false;
+                        isPositive = false;
                         i += 1;
                     }
                     else
@@ -338,7 +338,7 @@ namespace PellaRa.LineGene.Algorithms.Commons
                             zeroAll[q] = i - 1 + nStart;
                         }
                         q++;
-                        k = true;
+                        isPositive = true;
                         i += 1;
                     }
                     else
@@ -566,22 +566,22 @@ namespace PellaRa.LineGene.Algorithms.Commons
         public float[] IndexMin(float[] signal)
         {
             int signalLength = signal.Length;
-            float[] maxArrays = new float[2];
+            float[] minArrays = new float[2];
             // The sentinel 1e12 means values of that size or larger are never chosen.
-            float fMax = 1e12f;
+            float fMin = 1e12f;
             int index = -1;
 
             for (int i = 0; i < signalLength; i++)
             {
-                if (signal[i] < fMax)
+                if (signal[i] < fMin)
                 {
-                    fMax = signal[i];
+                    fMin = signal[i];
                     index = i;
                 }
             }
-            maxArrays[0] = index;
-            maxArrays[1] = fMax;
-            return maxArrays;
+            minArrays[0] = index;
+            minArrays[1] = fMin;
+            return minArrays;
         }
 
         /// <summary>

@@ -95,11 +95,11 @@ namespace PellaRa.LineGene.Algorithms.Commons
                     }
                 }
                 // Wells with no tasks are skipped, so their intensities stay uncorrected.
-                _Calibrate_old(well.WellIndex, assayDyes, oldFlrs, flrs, canLaping);
+                _CalibrateWell(well.WellIndex, assayDyes, oldFlrs, flrs, canLaping);
             }
         }
 
-        private void _Calibrate_old(int wellIndex, IEnumerable<Dye> dyes, RawFlrData[] oldFlrs, IEnumerable<RawFlrData> newFlrs, bool canLaping)
+        private void _CalibrateWell(int wellIndex, IEnumerable<Dye> dyes, RawFlrData[] oldFlrs, IEnumerable<RawFlrData> newFlrs, bool canLaping)
         {
             int[] channelIndexes = dyes.Select(x => x.Channel - 1).ToArray();
             foreach (Dye srcDye in dyes)

@@ -39,24 +39,24 @@ namespace PellaRa.LineGene.Algorithms.Commons
                 if (usedAssay != null && usedAssay.ImportedAssayId >= 0)
                 {
                     // Imported standard wells are looked up in ExWcResults, not WcResults.
-                    var wht = exper.Analysis.Result.ExWcResults.Where(x => exper.GetAssay(x.WellIndex, x.ChannelIndex) == assay).ToArray();
+                    var exWcResults = exper.Analysis.Result.ExWcResults.Where(x => exper.GetAssay(x.WellIndex, x.ChannelIndex) == assay).ToArray();
                     // Imported curves are grouped by exact concentration value, so two curves
                     // differing by rounding form separate groups.
                     foreach (var g in exper.Analysis.Setting.StdCurveSetting.ImportedSetting.GetImportedAssay(usedAssay).Curves.GroupBy(x => x.Concentration).ToArray())
                     {
-                        var wg = new List<CtWcResult>();
+                        var groupResults = new List<CtWcResult>();
                         var result = new CtScResult(ConcentrationHelper.Format(g.First().Concentration), assay, AssayTaskType.Standard);
                         foreach (var curve in g)
                         {
                             // Imported wells are numbered after the plate's own wells, so the
                             // plate well count is added as an offset.
                             var wi = exper.Analysis.Setting.StdCurveSetting.ImportedSetting.GetExWellIndex(usedAssay, curve) + exper.GetWellCount();
-                            var wr = wht.FirstOrDefault(x => x.WellIndex == wi);
+                            var wr = exWcResults.FirstOrDefault(x => x.WellIndex == wi);
                             // Curves with no matching result are skipped; the group can end up
                             // empty and still yields a zero summary.
-                            if (wr != null) wg.Add(wr);
+                            if (wr != null) groupResults.Add(wr);
                         }
-                        Calculate(result, wg.ToArray());
+                        Calculate(result, groupResults.ToArray());
                         exper.Analysis.Result.ScResults.Add(result);
                     }
 
@@ -77,10 +77,10 @@ namespace PellaRa.LineGene.Algorithms.Commons
                 }
             }
             //加入样本结果
-            var csv = items.Where(x => x.Task.TaskType == AssayTaskType.Unknown && !string.IsNullOrEmpty(x.Well.SampleId)).GroupBy(x => x.Well.SampleId).ToArray();
-            for (int i = 0, c = csv.Length; i < c; i++)
+            var samples = items.Where(x => x.Task.TaskType == AssayTaskType.Unknown && !string.IsNullOrEmpty(x.Well.SampleId)).GroupBy(x => x.Well.SampleId).ToArray();
+            for (int i = 0, c = samples.Length; i < c; i++)
             {
-                var wellGroup = csv[i];
+                var wellGroup = samples[i];
                 var item = wellGroup.First();
                 var result = new CtScResult(item.Well.SampleId, assay, item.Task.TaskType);
                 var wdResults = wcResults.Where(x => wellGroup.Any(y => y.Well.WellIndex == x.WellIndex)).ToArray();

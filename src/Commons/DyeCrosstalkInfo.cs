@@ -28,9 +28,9 @@ namespace PellaRa.LineGene.Algorithms.Commons
         public double GetCrosstalkIntensity(double gainScaleSrcIntensity, int destChannelIndex, byte destGain, double temp)
         {
             // Temperature is rounded to the nearest whole degree before looking up coefficients.
-            int temp2 = (int)System.Math.Round(temp);
-            var srcIntensity = GetIntensity(SrcChannelIndex, destGain, SrcCoe.Gains[SrcChannelIndex], temp2);
-            var destIntensity = GetIntensity(destChannelIndex, destGain, SrcCoe.Gains[destChannelIndex], temp2);
+            int roundedTemp = (int)System.Math.Round(temp);
+            var srcIntensity = GetIntensity(SrcChannelIndex, destGain, SrcCoe.Gains[SrcChannelIndex], roundedTemp);
+            var destIntensity = GetIntensity(destChannelIndex, destGain, SrcCoe.Gains[destChannelIndex], roundedTemp);
             // Scales the source intensity by the dest/src coefficient ratio, with both
             // coefficients brought to destGain.
             return gainScaleSrcIntensity * (destIntensity / srcIntensity);
@@ -38,15 +38,15 @@ namespace PellaRa.LineGene.Algorithms.Commons
 
         private double GetIntensity(int channelIndex, byte newGain, byte oldGain, int temp)
         {
-            double val0 = _GetIntensity(channelIndex, temp);
+            double intensity = _GetIntensity(channelIndex, temp);
             // Floored at 0.01 so the ratio in GetCrosstalkIntensity never divides by zero or a
             // negative value.
-            if (val0 < 0.01)
+            if (intensity < 0.01)
             {
-                val0 = 0.01;
+                intensity = 0.01;
             }
-            val0 *= Gains.GetGainZoom(channelIndex, newGain, oldGain, this.GainSetting); //detget augment up to the target gain
-            return val0;
+            intensity *= Gains.GetGainZoom(channelIndex, newGain, oldGain, this.GainSetting); //detget augment up to the target gain
+            return intensity;
         }
 
         private double _GetIntensity(int channelIndex, int temp)

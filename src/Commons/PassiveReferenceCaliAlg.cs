@@ -34,8 +34,8 @@ namespace PellaRa.LineGene.Algorithms.Commons
                 var finalRefIntensity = flrs.ToArray()[flrs.Count() - 1].Intensities[refChannelIndex][well.WellIndex];
                 // Wells whose final reference reading is below 800 are excluded from both the
                 // average and the correction.
-                double abnormalCt = 800;
-                if (finalRefIntensity < abnormalCt)
+                double minRefIntensity = 800;
+                if (finalRefIntensity < minRefIntensity)
                     continue;
 
                 List<Dye> assayDyes = well.Tasks.
@@ -55,7 +55,7 @@ namespace PellaRa.LineGene.Algorithms.Commons
             //偶尔会测到gel49,但gel49在校正阶段(stage=6)Passive数据会为0??.
             //打补丁,3步骤不进行校正.
             short stageIndex = -1;
-            bool has57Stage = false;
+            bool hasGel49Stage = false;
             // stageIndex ends at the first Gel49 stage. Readings from that stage are left
             // uncorrected.
             foreach (RunStage stage in exper.Run_Program.Stages)
@@ -63,7 +63,7 @@ namespace PellaRa.LineGene.Algorithms.Commons
                 ++stageIndex;
                 if (stage.StageType == RunStageType.Gel49)
                 {
-                    has57Stage = true;
+                    hasGel49Stage = true;
                     break;
                 }
             }
@@ -74,8 +74,8 @@ namespace PellaRa.LineGene.Algorithms.Commons
                     continue;
 
                 var finalRefIntensity = flrs.ToArray()[flrs.Count() - 1].Intensities[refChannelIndex][well.WellIndex];
-                double abnormalCt = 800;
-                if (finalRefIntensity < abnormalCt)
+                double minRefIntensity = 800;
+                if (finalRefIntensity < minRefIntensity)
                     continue;
 
                 // Each channel is corrected once, even when several assays use its dye.
@@ -92,7 +92,7 @@ namespace PellaRa.LineGene.Algorithms.Commons
                 {
                     foreach (RawFlrData flr in flrs)
                     {
-                        if (!has57Stage || flr.StageIndex != stageIndex)
+                        if (!hasGel49Stage || flr.StageIndex != stageIndex)
                         {
                             // Dye intensity becomes dye / reference * average. For example, 1000 /
                             // 900 * 1200 ≈ 1333.
