@@ -23,9 +23,9 @@ namespace PellaRa.LineGene.Algorithms.HRM
             double validPostSample; //PostMelt Sample
             int validPreIndex, validPostIndex;
 
-            Assay nowAss = exper.GetAssay(melt.WellIndex, melt.ChannelIndex);
-            HRMWcResult align = new HRMWcResult(melt.WellIndex, nowAss.Detector.Name, melt.ChannelIndex);
-            HRMAssayAnalysisSetting has = exper.Analysis.Setting.HRMSetting.HRMAssaySettings.First(set => set.Assay == nowAss);
+            Assay assay = exper.GetAssay(melt.WellIndex, melt.ChannelIndex);
+            HRMWcResult align = new HRMWcResult(melt.WellIndex, assay.Detector.Name, melt.ChannelIndex);
+            HRMAssayAnalysisSetting has = exper.Analysis.Setting.HRMSetting.HRMAssaySettings.First(set => set.Assay == assay);
 
             double[] fluore = melt.Intensities;
             int length = fluore.Length;
@@ -77,20 +77,20 @@ namespace PellaRa.LineGene.Algorithms.HRM
 
             // Samples from validPreIndex to validPostIndex inclusive, kept in their original
             // order.
-            var sampleCount = fluore.Where((flu, index) => index >= validPreIndex && index <= validPostIndex).ToArray();
+            var windowSamples = fluore.Where((flu, index) => index >= validPreIndex && index <= validPostIndex).ToArray();
 
             // Perform vertical alignment operations
             if ((validPreSample - validPostSample) != 0)
             {
                 // Maps the pre-melt anchor to 100 and the post-melt anchor to 0. For example, with
                 // pre 800 and post 200, a value of 500 maps to 50.
-                align.AlignedData = sampleCount.Select(flu => (flu - validPostSample) / (validPreSample - validPostSample) * 100).ToArray();
+                align.AlignedData = windowSamples.Select(flu => (flu - validPostSample) / (validPreSample - validPostSample) * 100).ToArray();
             }
             else
             {
                 // When both anchors are equal the division would be by zero, so the raw samples
                 // pass through unscaled.
-                align.AlignedData = sampleCount;
+                align.AlignedData = windowSamples;
             }
 
             // Remove the data outside the PreMelt region and the PostMelt region

@@ -49,8 +49,8 @@ namespace PellaRa.LineGene.Algorithms.HRM
             }
             // The difference and genotype steps both read the AlignedData filled above, so they
             // must run after it.
-            HRMDifferenceAlgorithm difalignAlgorithm = new HRMDifferenceAlgorithm();
-            difalignAlgorithm.CalculateDifferenceData(exper);
+            HRMDifferenceAlgorithm differenceAlgorithm = new HRMDifferenceAlgorithm();
+            differenceAlgorithm.CalculateDifferenceData(exper);
 
             HRMGeneTypeResultAlgotithm geneTypeAlgotithm = new HRMGeneTypeResultAlgotithm();
             geneTypeAlgotithm.CalculateGeneTypeResult(exper);

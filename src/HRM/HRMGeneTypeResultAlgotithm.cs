@@ -46,18 +46,18 @@ namespace PellaRa.LineGene.Algorithms.HRM
                             // Takes the first well on the plate whose task for this assay has the
                             // type; wells without that assay are passed over. This throws when
                             // assayTask is null, and the catch below handles it.
-                            Well wells = exper.Plate.Wells.Where(x => x.Tasks.Count > 0 && x.Tasks.FindAssayTask(assayTask.Assay)?.TaskType == tasktype[j]).FirstOrDefault();
+                            Well templateWell = exper.Plate.Wells.Where(x => x.Tasks.Count > 0 && x.Tasks.FindAssayTask(assayTask.Assay)?.TaskType == tasktype[j]).FirstOrDefault();
 
-                            if (wells != null)
+                            if (templateWell != null)
                             {
                                 //Search for aligned data from the corresponding well
-                                var wcResults = assayResult.HRMWcResults.Where(stdResult => stdResult.WellIndex == wells.WellIndex).Select(stdResult => stdResult.AlignedData);
+                                var templateAlignedData = assayResult.HRMWcResults.Where(stdResult => stdResult.WellIndex == templateWell.WellIndex).Select(stdResult => stdResult.AlignedData);
                                 for (int i = 0; i < wcResult.AlignedData.Count() - 1; ++i)
                                 {
                                     //"Standard diagram" creation
-                                    if (wcResults.Count() > 0)
+                                    if (templateAlignedData.Count() > 0)
                                     {
-                                        templates[j][i] = wcResults.First()[i];
+                                        templates[j][i] = templateAlignedData.First()[i];
                                     }
                                     //No example at all, take 1 each as the standard thing
                                     else

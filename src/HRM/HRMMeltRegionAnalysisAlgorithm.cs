@@ -323,14 +323,14 @@ namespace PellaRa.LineGene.Algorithms.HRM
                 {
                     //Check whether the area is displayed. If not, a new deployment is made
                     //Set the data within a reasonable range
-                    double allTemp = (endTemp - startTemp) / 15;
+                    double tempStep = (endTemp - startTemp) / 15;
                    
          
-                    has.PreMeltStart = startTemp + allTemp * 3;
-                    has.PreMeltStop = startTemp + allTemp * 4;
+                    has.PreMeltStart = startTemp + tempStep * 3;
+                    has.PreMeltStop = startTemp + tempStep * 4;
 
-                    has.PostMeltStart = startTemp + allTemp * 11;
-                    has.PostMeltStop = startTemp + allTemp * 12;
+                    has.PostMeltStart = startTemp + tempStep * 11;
+                    has.PostMeltStop = startTemp + tempStep * 12;
                 }
             }
         }
