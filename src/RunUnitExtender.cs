@@ -57,13 +57,13 @@ namespace PellaRa.LineGene.Algorithms
                 if (unit.IsScan)
                 {
                     //需要采样的温度保持结束前5.5*通道个数的时间都要采样.
-                    double maxNeedTime = Default.OneChannelScanSeconds * samplingChannelCount;
+                    double minNeedTime = Default.OneChannelScanSeconds * samplingChannelCount;
                     // A scan unit must last at least OneChannelScanSeconds per sampled channel,
                     // and the hold plus OverTempSeconds counts toward that. Example: 3 channels
                     // need 16.5 s, so a 5 s hold adds 16.5 - 15 = 1.5 s.
-                    if (unit.HoldingSeconds + RunUnitExtender.Default.OverTempSeconds < maxNeedTime)
+                    if (unit.HoldingSeconds + RunUnitExtender.Default.OverTempSeconds < minNeedTime)
                     {
-                        seconds += maxNeedTime - (unit.HoldingSeconds + RunUnitExtender.Default.OverTempSeconds);
+                        seconds += minNeedTime - (unit.HoldingSeconds + RunUnitExtender.Default.OverTempSeconds);
                     }
                 }
                 lastUnit = unit;
@@ -176,7 +176,7 @@ namespace PellaRa.LineGene.Algorithms
                             // tmp starts at the previous temperature, where the first unit sits;
                             // each later unit is one increment further.
                             tmp.TargetTemp = lastTemp;
-                            double lastTemp1 = lastTemp;
+                            double unitStartTemp = lastTemp;
                             for (short i = 0; i < cycleCount; ++i)
                             {
                                 // Each increment is cloned from the previous one, which keeps
@@ -184,7 +184,7 @@ namespace PellaRa.LineGene.Algorithms
                                 // temperatures.
                                 unit = unit.DeepClone();
                                 unit.HoldingSeconds = stage.StepHoldingSeconds;
-                                unit.StartTemp = lastTemp1;
+                                unit.StartTemp = unitStartTemp;
                                 unit.Cycle = i;
                                 unit.IsMelting = true;
 
@@ -204,10 +204,10 @@ namespace PellaRa.LineGene.Algorithms
                                         tmp.TargetTemp = step.TargetTemp;
                                     }
                                 }
-                                CalcUnitTempAndRampTime(unit, tmp, lastTemp1, false);
+                                CalcUnitTempAndRampTime(unit, tmp, unitStartTemp, false);
 
                                 units.Add(unit);
-                                lastTemp1 = tmp.TargetTemp;
+                                unitStartTemp = tmp.TargetTemp;
                             }
                         }
                         else

@@ -21,34 +21,34 @@ namespace PellaRa.LineGene.Algorithms
 
             var ctContext = new CtAnalysisAlgorithm().ExecuteReturnContext(exper);
 
-            var allDetectors = ctContext.GetAllAnalyzedTargets();
+            var targets = ctContext.GetAllAnalyzedTargets();
             List<ImportedStdCurveAssay> items = new List<ImportedStdCurveAssay>();
             // Assay ids are 1-based and follow the order of the analysed targets.
             short assayId = 0;
-            foreach (var detector in allDetectors)
+            foreach (var target in targets)
             {
                 ImportedStdCurveAssay tmpItem = new ImportedStdCurveAssay
                 {
                     AssayId = ++assayId,
-                    DetectorName = detector.Detector.Name,
-                    DyeName = detector.Assay.DyeName,
-                    AssayName = detector.Assay.Name
+                    DetectorName = target.Detector.Name,
+                    DyeName = target.Assay.DyeName,
+                    AssayName = target.Assay.Name
                 };
                 items.Add(tmpItem);
 
                 // Only standard wells with a positive Ct and a known concentration contribute
                 // points. A target without such wells still gets an assay entry with no curves.
-                var wells = detector.Wells.Where(x => x.Ct > 0
+                var wells = target.Wells.Where(x => x.Ct > 0
                 && x.TaskType == AssayTaskType.Standard
                 && x.KnownConcentration > 0).ToArray();
 
-                foreach (var idx in wells)
+                foreach (var well in wells)
                 {
-                    var setting = detector.CtSetting.WellSettings.Find(idx.WellIndex);
+                    var setting = target.CtSetting.WellSettings.Find(well.WellIndex);
                     tmpItem.Curves.Add(new ImportedStdCurveItem
                     {
-                        Concentration = idx.KnownConcentration,
-                        Intensities = ctContext.GetCalibratedIntensities(detector.ChannelIndex, idx.WellIndex)
+                        Concentration = well.KnownConcentration,
+                        Intensities = ctContext.GetCalibratedIntensities(target.ChannelIndex, well.WellIndex)
                                 .Select(x => x < 0.01 ? 0.01 : x)
                                 .ToArray(),
                         BaselineStart = (short)setting.BaselineStart,
